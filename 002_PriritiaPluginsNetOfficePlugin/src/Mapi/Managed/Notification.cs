@@ -1,0 +1,12 @@
+namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed
+{
+    public struct Notification
+    {
+        /// <summary>
+        /// Field order sets the native layout, so the header must stay first.
+        /// </summary>
+        public NotificationHeader NotificationHeader;
+
+        private ObjectNotification union_maybe_objectNotification;
+    }
+}
