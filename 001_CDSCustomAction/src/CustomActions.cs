@@ -1147,16 +1147,18 @@ namespace CDS.CustomAction
                 return ActionResult.SkipRemainingActions;
             }
 
+            // Read while the process runs: Mono can't name a process that has exited.
+            var processName = process.ProcessName;
             process.WaitForExit(WaitForExitTimeout);
 
             if (!process.HasExited)
             {
-                process.Kill();
                 session.Log("Process not closed, will kill it : " + process);
+                process.Kill();
                 return (process.HasExited) ? ActionResult.Success : ActionResult.Failure;
             }
 
-            session.Log(string.Format("Process {0} has exited gracefully.", process.ProcessName));
+            session.Log(string.Format("Process {0} has exited gracefully.", processName));
             return ActionResult.Success;
         }
 
@@ -1369,7 +1371,7 @@ namespace CDS.CustomAction
 
                 return (from item in query.Where(item => item.Path != null)
                     from name in names
-                    where (Path.GetFullPath(item.Path)).EndsWith(name, StringComparison.OrdinalIgnoreCase)
+                    where (Path.GetFullPath(item.Path)).EndsWith(Path.GetFullPath(name), StringComparison.OrdinalIgnoreCase)
                       select item.Process).ToList();
             }
         }
