@@ -1155,6 +1155,7 @@ namespace CDS.CustomAction
             {
                 session.Log("Process not closed, will kill it : " + process);
                 process.Kill();
+                WaitProcessExit(process, WaitForExitTimeout);
                 return (process.HasExited) ? ActionResult.Success : ActionResult.Failure;
             }
 
