@@ -248,7 +248,7 @@ namespace Priritia.Plugins.NetOfficePlugin
         /// <summary>
         /// Registers one source for each item kind.
         /// </summary>
-        public void PushInto(IList<SourceDescriptor> sources)
+        public override void PushInto(IList<SourceDescriptor> sources)
         {
             Sources.CalendarSource.PushInto(sources);
             Sources.ContactSource.PushInto(sources);
@@ -260,7 +260,7 @@ namespace Priritia.Plugins.NetOfficePlugin
         /// <summary>
         /// Unlike the sources, this also registers the extractor for saved .msg files.
         /// </summary>
-        public void PushInto(IList<ExtractorDescriptor> extractors)
+        public override void PushInto(IList<ExtractorDescriptor> extractors)
         {
             Extractors.CalendarExtractor.PushInto(extractors);
             Extractors.ContactExtractor.PushInto(extractors);

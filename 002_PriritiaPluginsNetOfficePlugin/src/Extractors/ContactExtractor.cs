@@ -1,16 +1,13 @@
 using System.Collections.Generic;
 
-using Priritia.Common.Definitions.Plugin;
 using Priritia.Common.Definitions.SearchPlatform;
-using Priritia.Common.Definitions.Logging;
 using Priritia.Common.Definitions.Uri;
 
-using Priritia.Common.Utils.Binding;
 using Priritia.Common.Library.Exception;
 using Priritia.Common.Library.COM;
 
 using Priritia.Plugins.CommonPlugin;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Types.Uri;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
 using Priritia.Plugins.NetOfficePlugin.Mapi;

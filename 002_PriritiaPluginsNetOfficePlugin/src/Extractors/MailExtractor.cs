@@ -5,13 +5,10 @@ using Priritia.Common.Definitions.SearchPlatform;
 using Priritia.Common.Library.System.Strings;
 using Priritia.Common.Library.Exception;
 using Priritia.Common.Logging;
-using Priritia.Common.Logging.Levels;
-using Priritia.Common.Objects;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Items;
 using Priritia.Plugins.NetOfficePlugin.Types;
 using Priritia.Plugins.NetOfficePlugin.Types.Uri;
-using Priritia.Plugins.NetOfficePlugin.Mapi.Items.MailItems;
 
 using Interop.IndexingPlugins;
 

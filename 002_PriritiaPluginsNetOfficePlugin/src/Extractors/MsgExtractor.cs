@@ -1,19 +1,18 @@
 using System;
 using System.IO;
 
-using Priritia.Common.Definitions.Plugin;
 using Priritia.Common.Definitions.SearchPlatform;
 using Priritia.Common.Definitions.Uri;
 
 using Priritia.Common.Library.Exception;
+using Priritia.Common.Library.COM;
 using Priritia.Common.Library.System.Strings;
 
 using Priritia.Common.Logging;
 
-using Priritia.Common.Utils.Binding;
 
 using Priritia.Plugins.CommonPlugin;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
 using Priritia.Plugins.NetOfficePlugin.Types.Uri;
@@ -233,7 +232,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
 
                 if (outputProperties != null)
                 {
-                    item.PushInto(outputProperties);
+                    item.PushInto(outputProperties, true);
                 }
 
                 // Unlike the base class, there is no header-only check, so content and

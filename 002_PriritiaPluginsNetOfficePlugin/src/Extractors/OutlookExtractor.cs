@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using Priritia.Common.Definitions.Plugin;
 using Priritia.Common.Definitions.SearchPlatform;
 using Priritia.Common.Definitions.Uri;
 
@@ -12,10 +11,9 @@ using Priritia.Common.Library.COM;
 
 using Priritia.Common.Logging;
 
-using Priritia.Common.Utils.Binding;
 
 using Priritia.Plugins.CommonPlugin;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
 using Priritia.Plugins.NetOfficePlugin.Types.Uri;
 
@@ -235,7 +233,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
                 {
                     // Properties are pushed before the header-only check, so a header-only item
                     // still yields its properties even though the call then throws.
-                    item.PushInto(outputProperties);
+                    item.PushInto(outputProperties, true);
                 }
 
                 // If the item has no or only part of its body available, don't attempt to push its contents or sub-documents.

@@ -182,7 +182,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
         /// <summary>
         /// Activate Outlook folder and item change monitoring.
         /// </summary>
-        public static void EnableSourceMonitoring(Managed.Notifiers.IStoreNotifiersCallback callback, OutlookConfiguration configuration)
+        public static void EnableSourceMonitoring(Managed.Notifiers.IMsgStoreNotifierCallback callback, OutlookConfiguration configuration)
         {
             // Only one notifier is kept; a second call logs an error and keeps the first. The
             // notifier is built, opened and registered on the plugin's messaging thread.
@@ -996,7 +996,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                                 // From Outlook 2007 on, the application reports its default
                                 // profile name. If that name is empty, or the version is older,
                                 // the plugin's own lookup is used.
-                                if (outlookVersion >= OutlookPlugin.Version.Outlook_2007)
+                                if (outlookVersion >= OutlookPlugin.Version.Version2007)
                                 {
                                     profileName = m_outlookApp.DefaultProfileName;
                                 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Priritia.Common.Definitions.Fields;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Items;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
 using Priritia.Utils.Configuration;
@@ -45,6 +45,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         internal static void PushInto(IList<SourceDescriptor> sources)
         {
             sources.Add(new SourceDescriptor("OutlookContact", () => new ContactSource(), Fields.Topic.AddressBook));
+        }
+
+        /// <summary>
+        /// The id must match the one registered in PushInto so the right search platform settings
+        /// are found.
+        /// </summary>
+        internal override SearchPlatformSourceSettings GetSource()
+        {
+            return Services.ConfigManager.User.Engine.SearchPlatform.GetSourceFromSourceId("OutlookContact");
         }
     }
 }

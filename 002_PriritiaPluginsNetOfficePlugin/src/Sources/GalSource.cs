@@ -11,7 +11,7 @@ using Priritia.Common.Library.Exception;
 using Priritia.Common.Library.System.Strings;
 using Priritia.Common.Logging;
 using Priritia.Plugins.CommonPlugin;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Items.GalItems;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
@@ -60,6 +60,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         internal static void PushInto(IList<SourceDescriptor> sources)
         {
             sources.Add(new SourceDescriptor("GAL", () => new GalSource(), Fields.Topic.AddressBook));
+        }
+
+        /// <summary>
+        /// The id must match the one registered in PushInto so the right search platform settings
+        /// are found.
+        /// </summary>
+        internal override SearchPlatformSourceSettings GetSource()
+        {
+            return Services.ConfigManager.User.Engine.SearchPlatform.GetSourceFromSourceId("GAL");
         }
 
         /// <summary>

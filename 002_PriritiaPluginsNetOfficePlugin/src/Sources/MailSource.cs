@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Priritia.Common.Definitions.Fields;
-using Priritia.Plugins.CommonPlugin.Plugin;
+using static Priritia.Plugins.CommonPlugin.Plugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Items;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Priritia.Common.Definitions.SearchPlatform;
 using Priritia.Common.Definitions.Uri;
-using Priritia.Common.Definitions.Uri.Exceptions;
 using Priritia.Common.Library.Exception;
 using Priritia.Common.Library.COM;
 using Priritia.Common.Library.System.Strings;
@@ -21,7 +20,7 @@ using Priritia.Plugins.NetOfficePlugin.Types.Uri;
 using Priritia.Utils.Configuration;
 using Interop.GalvoviaShared;
 using Interop.IndexingPlugins;
-using NetOffice.OutlookApi;
+using _Items = NetOffice.OutlookApi._Items;
 
 namespace Priritia.Plugins.NetOfficePlugin.Sources
 {
@@ -30,7 +29,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
   /// </summary>
   public abstract partial class OutlookSource : DocumentSourceMonitor,
     IConfigurablePlugin,
-    IStoreNotifiersCallback, IMsgStoreNotifierCallback, IMapiTableNotifierCallback
+    IMsgStoreNotifierCallback, IMapiTableNotifierCallback
   {
     #region Members
 

@@ -7,7 +7,7 @@ namespace Interop.GalvoviaShared
     /// <summary>
     /// Member order fixes the vtable slots of this IUnknown interface, so don't reorder.
     /// </summary>
-    [ComImport, Guid("3DC84212-79E5-4F8C-8053-16A58EA7DA17"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("3DC84212-79E5-4F8C-8053-16A58EA7DA17"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IPropertyList
     {
         /// <summary>

@@ -4,7 +4,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [Guid("F5A85764-3211-4ECD-A8D6-D791181F7BAB"), TypeIdentifier("F47B32CC-F12D-4B55-8694-5C246F9C5EF2", "Interop.IndexingPlugins.ElementDataFlags")]
+    [Guid("F5A85764-3211-4ECD-A8D6-D791181F7BAB")]
     public enum ElementDataFlags
     {
         /// <summary>

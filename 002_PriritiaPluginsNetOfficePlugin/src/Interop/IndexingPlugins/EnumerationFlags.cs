@@ -4,7 +4,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [Guid("B8BC0F6C-B38F-4BD7-812B-737862EBC03F"), TypeIdentifier("F47B32CC-F12D-4B55-8694-5C246F9C5EF2", "Interop.IndexingPlugins.EnumerationFlags")]
+    [Guid("B8BC0F6C-B38F-4BD7-812B-737862EBC03F")]
     public enum EnumerationFlags
     {
         /// <summary>

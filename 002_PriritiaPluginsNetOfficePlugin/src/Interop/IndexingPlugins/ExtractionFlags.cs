@@ -4,7 +4,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [Guid("581A8AEC-F412-4876-B8DD-2DC72DEC282F"), TypeIdentifier("F47B32CC-F12D-4B55-8694-5C246F9C5EF2", "Interop.IndexingPlugins.ExtractionFlags")]
+    [Guid("581A8AEC-F412-4876-B8DD-2DC72DEC282F")]
     public enum ExtractionFlags
     {
         /// <summary>

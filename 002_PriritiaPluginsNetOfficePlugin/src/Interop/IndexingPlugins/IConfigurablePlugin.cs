@@ -5,7 +5,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("31402B11-8FB4-4B0E-8AC9-FA734FADB760"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("31402B11-8FB4-4B0E-8AC9-FA734FADB760"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IConfigurablePlugin
     {
         /// <summary>

@@ -4,7 +4,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("909A5A30-5E00-4609-B5C7-70D6BB259529"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("909A5A30-5E00-4609-B5C7-70D6BB259529"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IDocumentInfo
     {
         /// <summary>

@@ -4,7 +4,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("13999FC9-E142-4D69-8A4B-2744418FFB1D"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
+    [ComImport, Guid("13999FC9-E142-4D69-8A4B-2744418FFB1D"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IDocumentSourceMonitorCallback
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace Interop.IndexingPlugins
     /// Factory returning new host-side IDocumentInfo and IPropertyList objects as COM interface
     /// pointers.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("4F32B399-DF7B-471E-A514-5D1CA5706576"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("4F32B399-DF7B-471E-A514-5D1CA5706576"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISPlatformPluginsEntryPoint
     {
         [return: MarshalAs(UnmanagedType.Interface)]

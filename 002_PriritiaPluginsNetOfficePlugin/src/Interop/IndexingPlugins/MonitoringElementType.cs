@@ -4,7 +4,7 @@ namespace Interop.IndexingPlugins
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [Guid("52DEB971-EB2B-4AAE-9C8E-9F4FFA170D0F"), TypeIdentifier("F47B32CC-F12D-4B55-8694-5C246F9C5EF2", "Interop.IndexingPlugins.MonitoringElementType")]
+    [Guid("52DEB971-EB2B-4AAE-9C8E-9F4FFA170D0F")]
     public enum MonitoringElementType
     {
         /// <summary>

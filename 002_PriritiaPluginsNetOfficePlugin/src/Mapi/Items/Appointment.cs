@@ -6,18 +6,9 @@ using System.Runtime.InteropServices;
 using Priritia.Common.Library;
 using Priritia.Common.Library.COM;
 using Priritia.Common.Library.Exception;
-using Priritia.Common.Library.String;
-using Priritia.Common.Library.Xml;
-using Priritia.Common.Library.Xml.Extended;
 using Priritia.Common.Logging;
-using Priritia.Common.Definitions.Exceptions;
 using Priritia.Common.Definitions.SearchPlatform;
-using Priritia.Common.Definitions.SearchPlatform.Net;
-using Priritia.Common.Definitions.Vault;
-using Priritia.Common.Definitions.Resources;
-using Priritia.Plugins.CommonPlugin.Utilities.Metadata;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
-using Priritia.Plugins.NetOfficePlugin.Resources;
 using Priritia.Plugins.NetOfficePlugin.Sources;
 using Priritia.Plugins.NetOfficePlugin.Types;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
@@ -444,7 +435,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 }
             }
 
-            Attachments Envelope.IEnvelopeWrapper.Attachments
+            NetOffice.OutlookApi.Attachments Envelope.IEnvelopeWrapper.Attachments
             {
                 get
                 {

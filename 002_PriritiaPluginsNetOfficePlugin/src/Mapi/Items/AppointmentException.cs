@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Priritia.Common.Library.Exception;
 using Priritia.Common.Logging;
-using OutlookMapiConstants = Priritia.Plugins.NetOfficePlugin.OutlookMapiConstants;
 using NetOffice;
 using OutlookApi = NetOffice.OutlookApi;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;

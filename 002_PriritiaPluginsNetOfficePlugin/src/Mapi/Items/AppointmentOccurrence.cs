@@ -2,8 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using Priritia.Common.Definitions.Uri;
 using Priritia.Common.Library.Exception;
+using Priritia.Common.Library.COM;
 using Priritia.Common.Logging;
-using OutlookMapiConstants = Priritia.Plugins.NetOfficePlugin.OutlookMapiConstants;
 using NetOffice;
 using OutlookApi = NetOffice.OutlookApi;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
@@ -190,7 +190,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // The MAPI URI is the only format an occurrence can supply; any other request
                 // throws.
-                throw new OutlookMapiException(null).Describe("Could not provide this format for an AppointmentOccurrence.", "RequestedFormat", requestedFormat);
+                throw new OutlookMapiException((Exception) null).Describe("Could not provide this format for an AppointmentOccurrence.", "RequestedFormat", requestedFormat);
             }
         }
 

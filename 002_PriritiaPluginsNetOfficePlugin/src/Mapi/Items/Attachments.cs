@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Priritia.Plugins.NetOfficePlugin.Mapi.Data;
 using NetOffice;
 using OlAttachment = NetOffice.OutlookApi;
 

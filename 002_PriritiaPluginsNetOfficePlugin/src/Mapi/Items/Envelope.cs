@@ -7,9 +7,7 @@ using Priritia.Common.Definitions.Fields;
 using Priritia.Common.Library.COM;
 using Priritia.Common.Library.Conversion;
 using Priritia.Common.Library.Exception;
-using Priritia.Common.Library.System.Linq;
 using Priritia.Common.Logging;
-using Priritia.Plugins.NetOfficePlugin.Bases.Application;
 using Priritia.Plugins.NetOfficePlugin.Types.Uri;
 
 namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items

@@ -185,6 +185,14 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             return new Attachments();
         }
 
+        /// <summary>
+        /// A GAL contact has no attachments.
+        /// </summary>
+        protected override NetOffice.OutlookApi.Attachment GetInternalAttachment(AttachmentId attachmentId)
+        {
+            throw new NotSupportedException("A GAL contact has no attachments.");
+        }
+
         /// <summary>See IExtractable.PushInto()</summary>
         public override void PushInto(PropertyList outputProperties, bool extractionElseSource)
         {

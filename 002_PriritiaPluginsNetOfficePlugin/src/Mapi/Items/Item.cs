@@ -9,7 +9,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
     using System.Runtime.InteropServices;
 
     using Priritia.Common.Definitions.Fields;
-    using Priritia.Common.Definitions.Fields.Fields;
+    using static Priritia.Common.Definitions.Fields.Fields;
     using Priritia.Common.Definitions.Fields.Types;
     using Priritia.Common.Library.COM;
     using Priritia.Common.Library.Exception;
@@ -19,7 +19,6 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
     using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
     using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
     using Priritia.Plugins.NetOfficePlugin.Types.Uri;
-    using Priritia.Plugins.NetOfficePlugin.Types.Utilities;
     using Priritia.Utils.String;
 
     using Interop.IndexingPlugins;

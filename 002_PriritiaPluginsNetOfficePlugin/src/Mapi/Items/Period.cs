@@ -3,18 +3,9 @@ using System.Runtime.InteropServices;
 using Priritia.Common.Library;
 using Priritia.Common.Library.COM;
 using Priritia.Common.Library.Exception;
-using Priritia.Common.Library.String;
-using Priritia.Common.Library.Xml;
-using Priritia.Common.Library.Xml.Extended;
 using Priritia.Common.Logging;
-using Priritia.Common.Definitions.Exceptions;
 using Priritia.Common.Definitions.SearchPlatform;
-using Priritia.Common.Definitions.Vault;
-using Priritia.Common.Definitions.Resources;
-using Priritia.Plugins.CommonPlugin.Utilities.Metadata;
-using Priritia.Plugins.NetOfficePlugin.Utilities;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
-using Priritia.Plugins.NetOfficePlugin.Resources;
 using Priritia.Plugins.NetOfficePlugin.Types;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
 using NetOffice;
@@ -241,7 +232,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 var logProps = new LoggingProperties();
 
                 Folder folder = null;
-                Store store = null;
+                Mapi.Sources.Store store = null;
 
                 try
                 {

@@ -5,8 +5,6 @@ using Priritia.Common.Library;
 using Priritia.Common.Library.COM;
 using Priritia.Common.Library.Conversion;
 using Priritia.Common.Library.Exception;
-using Priritia.Common.Library.Runtime.InteropServices;
-using Priritia.Common.Library.Windows;
 using Priritia.Common.Logging;
 using Priritia.Plugins.NetOfficePlugin.Sources;
 using Priritia.Plugins.NetOfficePlugin.Types.Uri;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Priritia.Common.Definitions.Fields.Fields;
+using static Priritia.Common.Definitions.Fields.Fields;
 using Priritia.Common.Library.Exception;
 using Priritia.Common.Logging;
 using Priritia.Plugins.NetOfficePlugin.Sources;

@@ -5,7 +5,6 @@ using Priritia.Common.Library.System.Strings;
 using Priritia.Common.Logging;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
-using Priritia.Plugins.NetOfficePlugin.Types.Security;
 
 namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
 {

@@ -7,7 +7,6 @@ using Priritia.Plugins.NetOfficePlugin.Mapi;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Managed;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Sources;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
-using Priritia.Plugins.NetOfficePlugin.Types.Security;
 
 namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
 {

@@ -2,7 +2,6 @@ using System;
 using Priritia.Common.Definitions.Uri;
 using Priritia.Common.Logging;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
-using Priritia.Plugins.NetOfficePlugin.Types.Security;
 
 namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
 {

@@ -48,7 +48,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
                     return m_debugUri;
                 }
                 // Does not create a session; without an existing one, "No session" is returned.
-                Session session = Session.GetSession(Session.CreationOption.DoNotCreate);
+                Session session = Session.GetSession(Session.CreationOption.DoNotCreate, null);
                 if (session == null)
                 {
                     return "No session";

@@ -101,7 +101,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items.GalItems
         public class AddressEntryWrapper : AddressEntry, GalItem.IGalItemWrapper
         {
             public AddressEntryWrapper(object item)
-                : base(item)
+                : base((NetOffice.COMObject)item)
             {
             }
 

@@ -16,7 +16,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers
         /// <param name="callback">implement the interface IStoreNotifiersCallback to receive the notification</param>
         /// <param name="configuration">configuration to connect with Outlook</param>
         /// <param name="storeName">To receive notifications from a message store other than the default: store name, leave empty to handle default store</param>
-        public Notifiers(IStoreNotifiersCallback callback, OutlookConfiguration configuration, string storeName = "")
+        public Notifiers(IMsgStoreNotifierCallback callback, OutlookConfiguration configuration, string storeName = "")
         {
             m_storeName = storeName;
             // MsgStoreNotifiers is a process-wide singleton. Constructing another Notifiers

@@ -127,10 +127,10 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Store
                 // Only folders and messages are handled. Other object types are ignored.
                 switch (not.ObjectType)
                 {
-                    case ObjectType.Folder:
+                    case ObjectType.MapiFolder:
                         ProcessFolderNotification(eventType, not);
                         break;
-                    case ObjectType.Message:
+                    case ObjectType.MapiMessage:
                         ProcessMessageNotification(eventType, not);
                         break;
                 }

@@ -231,9 +231,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Table
                 // are ignored.
                 switch (not.TableEvent)
                 {
-                    case TableEvent.FnevObjectCreated:
-                    case TableEvent.FnevObjectDeleted:
-                    case TableEvent.FnevObjectModified:
+                    case TableType.RowAdded:
+                    case TableType.RowDeleted:
+                    case TableType.RowModified:
                         var args = new OnTableArgs(not);
                         m_parent.OnTableModified(args);
                         break;

@@ -1,0 +1,9 @@
+namespace Priritia.Plugins.NetOfficePlugin.Sources
+{
+    /// <summary>
+    /// Marks meeting items.
+    /// </summary>
+    public interface IMeetingSourceItem
+    {
+    }
+}
