@@ -59,7 +59,8 @@ namespace Priritia.Plugins.CommonPlugin
         /// <summary>
         /// Fills the info and properties given (either may be null) as requested, and returns the
         /// content in the requested format (a format GUID) when content is requested. A format
-        /// the source does not support is an invalid argument.
+        /// the source does not support is an invalid argument. A URI given as content reaches the
+        /// host as its text.
         /// </summary>
         public object GetDocumentData(string documentUri, ElementDataFlags requestedDocumentData, IDocumentInfo documentInfo,
                                       IPropertyList documentProperties, string requestedFormat, IStateControl stateControl)
@@ -69,8 +70,9 @@ namespace Priritia.Plugins.CommonPlugin
             if (requestedDocumentData.HasFlag(ElementDataFlags.PROVIDE_CONTENT) && (format == null || !IsSupportedFormat(uri, format)))
                 throw new PluginInvalidArgumentException("requestedFormat");
 
-            return InternalGetDocumentData(uri, requestedDocumentData, documentInfo,
-                                           documentProperties == null ? null : new PropertyList(documentProperties), format, stateControl);
+            object content = InternalGetDocumentData(uri, requestedDocumentData, documentInfo,
+                                                     documentProperties == null ? null : new PropertyList(documentProperties), format, stateControl);
+            return content is SysUri ? content.ToString() : content;
         }
 
         /// <summary>

@@ -103,6 +103,11 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
                 }
                 throw new OutlookObjectNotFoundException("Contact not found.", e).Describe("documentUri", documentUri);
             }
+            // An entry of a kind the source does not index (an SMTP entry, say) gives no item.
+            if (item == null)
+            {
+                throw new OutlookObjectNotFoundException("Contact not found.").Describe("documentUri", documentUri);
+            }
             try
             {
                 // The MAPI content format hands back the URI itself, and the reader resolves it

@@ -562,6 +562,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         ItemUri itemUri = ItemUri.Parse(documentUri, true);
         using (Item item = Session.GetItem(itemUri))
         {
+          // GetItem gives null for an entry id Outlook no longer knows.
+          if (item == null)
+            throw new OutlookObjectNotFoundException("Item not found for URI.").Describe("ItemUri", itemUri);
           // Extract the content
           if (requestedDocumentData.HasFlag(ElementDataFlags.PROVIDE_CONTENT))
           {
