@@ -36,13 +36,17 @@ namespace NetOffice.OutlookApi
 
         public string MessageClass => N.MessageClass;
 
-        public string Subject => S();
+        /// <summary>Unset text fields read as empty, as in Outlook.</summary>
+        public string Subject => S() ?? string.Empty;
 
-        public string Body => S();
+        public string Body => S() ?? string.Empty;
 
         public string ConversationTopic => S() ?? Subject;
 
-        public string Categories => S();
+        public string Categories => S() ?? string.Empty;
+
+        /// <summary>The HTML body; without one, Outlook renders the text body as HTML.</summary>
+        internal string Html => S("HTMLBody") ?? "<html><body><pre>" + System.Net.WebUtility.HtmlEncode(Body) + "</pre></body></html>";
 
         public DateTime CreationTime => D();
 
@@ -54,11 +58,11 @@ namespace NetOffice.OutlookApi
 
         public OlImportance Importance => E(OlImportance.olImportanceNormal);
 
-        public string Mileage => S();
+        public string Mileage => S() ?? string.Empty;
 
-        public string BillingInformation => S();
+        public string BillingInformation => S() ?? string.Empty;
 
-        public string Companies => S();
+        public string Companies => S() ?? string.Empty;
 
         /// <summary>The Size field, else the size of the item as a .msg file.</summary>
         public int Size => N["Size"] != null ? I() : MsgFile.ToBytes(N).Length;
@@ -177,9 +181,9 @@ namespace NetOffice.OutlookApi
 
         public string BCC => N.Names(3);
 
-        public string HTMLBody => S();
+        public string HTMLBody => Html;
 
-        public OlBodyFormat BodyFormat => E(HTMLBody != null ? OlBodyFormat.olFormatHTML : OlBodyFormat.olFormatPlain);
+        public OlBodyFormat BodyFormat => E(S("HTMLBody") != null ? OlBodyFormat.olFormatHTML : OlBodyFormat.olFormatPlain);
 
         public OlFlagStatus FlagStatus => E(OlFlagStatus.olNoFlag);
 
@@ -485,7 +489,7 @@ namespace NetOffice.OutlookApi
         {
         }
 
-        public string HTMLBody => S();
+        public string HTMLBody => Html;
 
         public MailItem Forward() => new MailItem(this, Respond("FW: ", "IPM.Note", false, false));
     }

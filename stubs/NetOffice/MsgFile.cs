@@ -150,7 +150,7 @@ namespace NetOffice.OutlookApi
             var n = new ItemNode { Id = string.Empty };
             n["class"] = m.GetMapiProperty("001A") as string;
             n["Subject"] = m.Subject;
-            n["Body"] = m.BodyText;
+            n["Body"] = m.GetMapiProperty("1000") as string ?? m.BodyText;
             n["HTMLBody"] = m.BodyHtml;
             n["ConversationTopic"] = m.ConversationTopic;
             n["Categories"] = m.Categories == null || m.Categories.Count == 0 ? null : string.Join(", ", m.Categories);

@@ -346,7 +346,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
             // falls through to FetchItem.
             if (inputContentFormat.Equals(OutlookPlugin.ContentFormatMapi))
             {
-                var attachmentUri = inputContent as AttachmentUri;
+                var attachmentUri = FetchItemUriFromObject(inputContent) as AttachmentUri;
                 if (attachmentUri != null)
                 {
                     // Copy attachment's contents in a temporary file using Mapi.

@@ -205,7 +205,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                                 {
                                     using (var senderUser = senderAddress.GetExchangeUser())
                                     {
-                                        address = senderUser.PrimarySmtpAddress;
+                                        address = senderUser?.PrimarySmtpAddress;
                                     }
                                 }
                             }
@@ -298,11 +298,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                 catch (OutlookMapiException)
                 {
                 }
-                finally
-                {
-                    // The folder is released even when reading its properties fails.
-                    folder?.Dispose();
-                }
+                // The folder is the item's cached parent folder, which the item disposes.
 
                 // store
                 try
