@@ -15,6 +15,7 @@ namespace SearchPlatformHost
     using System.Threading;
     using Interop.GalvoviaShared;
     using Interop.IndexingPlugins;
+    using NetOffice.OutlookApi.Model;
     using Priritia.Common.Logging;
     using Priritia.Plugins.CommonPlugin;
     using Priritia.Plugins.NetOfficePlugin;
@@ -29,7 +30,9 @@ namespace SearchPlatformHost
   data <source-id> <uri> [format] [--save file] GetDocumentData: content (a stream is saved to a file), info, properties
   extract <uri-or-msg-file> <in-type> [--format mapi|filename] [--out text/plain]
                                                 ExtractData: properties, body and sub-documents
-  monitor <source-id> <seconds>                 StartMonitoring, print each callback for that long, StopMonitoring
+  monitor <source-id> <seconds> [changes-file]  StartMonitoring, apply the file's changes to the mailbox (see
+                                                stubs/NetOffice/sample-changes.txt), print each callback until the
+                                                seconds are over, StopMonitoring; --exclude uri: a folder not indexed
 options: --config name=value (repeatable; SetConfig before the request), --log NotImportant|Debug|Info|Warn|Error
 Formats are mapi, stream, storage, filename or a {GUID}. Extractors are named by class (see list) or by an input type.
 The Outlook stand-in reads the mailbox file named by the environment variable OUTLOOK_STUB_MAILBOX.";
@@ -109,7 +112,7 @@ The Outlook stand-in reads the mailbox file named by the environment variable OU
                     Extract(Argument(1), Argument(2), format, content, Options.TryGetValue("out", out string output) ? output : "text/plain", "");
                     break;
                 case "monitor":
-                    UseSource(Argument(1), source => Monitor(source, int.Parse(Argument(2))));
+                    UseSource(Argument(1), source => Monitor(Argument(1), source, int.Parse(Argument(2)), Argument(3)));
                     break;
                 default:
                     Console.Error.WriteLine(Usage);
@@ -311,10 +314,21 @@ The Outlook stand-in reads the mailbox file named by the environment variable OU
                     select descriptor).FirstOrDefault();
         }
 
-        private static void Monitor(DocumentSourceMonitor source, int seconds)
+        /// <summary>
+        /// Monitors while the changes are made to the stand-in mailbox, one by one; the callbacks
+        /// they cause are printed as they come.
+        /// </summary>
+        private static void Monitor(string id, DocumentSourceMonitor source, int seconds, string changes)
         {
+            if (Options.TryGetValue("exclude", out string excluded))
+                Plugin.Services.ConfigManager.User.Engine.SearchPlatform.GetSourceFromSourceId(id).ExcludedSources.Add(excluded);
             source.StartMonitoring(new MonitorCallback(), null, null);
             Line("monitoring for " + seconds + " s");
+            foreach (string change in changes == null ? new string[0] : File.ReadAllLines(changes).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")))
+            {
+                Line("change " + change);
+                Try("  ", () => Mailbox.Current.Apply(change));
+            }
             Thread.Sleep(seconds * 1000);
             source.StopMonitoring();
             Line("monitoring stopped");

@@ -141,13 +141,39 @@ namespace NetOffice.OutlookApi.Model
             return store?.Root.Tree().FirstOrDefault(f => f.Role == role);
         }
 
+        /// <summary>Raised after each change made below, for the notifications of the MAPI stand-in.</summary>
+        public event Action<MailboxChange> Changed;
+
+        /// <summary>Adds a new item of the message class with that subject to the folder.</summary>
+        public ItemNode AddItem(FolderNode folder, string messageClass, string subject)
+        {
+            var item = new ItemNode { Id = NewId(), Folder = folder };
+            item["class"] = messageClass;
+            item["Subject"] = subject;
+            item["CreationTime"] = item["LastModificationTime"] = Text(DateTime.Now);
+            folder.Items.Add(item);
+            Raise(MailboxChange.Created, folder.Store, false, item.Id, folder.Id);
+            return item;
+        }
+
+        /// <summary>Sets a field of an item (Subject, Body, ...).</summary>
+        public void ModifyItem(ItemNode item, string field, string value)
+        {
+            item[field] = value;
+            item["LastModificationTime"] = Text(DateTime.Now);
+            Raise(MailboxChange.Modified, item.Folder.Store, false, item.Id, item.Folder.Id);
+        }
+
         /// <summary>Moves an item; like MAPI, the moved item gets a new entry id.</summary>
         public void MoveItem(ItemNode item, FolderNode destination)
         {
+            var old = item.Folder;
+            var oldId = item.Id;
             item.Folder?.Items.Remove(item);
             item.Id = NewId();
             item.Folder = destination;
             destination.Items.Add(item);
+            Raise(MailboxChange.Moved, destination.Store, false, item.Id, destination.Id, oldId, old?.Id);
         }
 
         /// <summary>Deletes an item: into Deleted Items, or for good when it is there already.</summary>
@@ -160,8 +186,92 @@ namespace NetOffice.OutlookApi.Model
                 return;
             }
             item.Folder?.Items.Remove(item);
+            Raise(MailboxChange.Deleted, item.Folder?.Store, false, item.Id, item.Folder?.Id);
             item.Folder = null;
         }
+
+        /// <summary>Adds a subfolder of that name to the folder.</summary>
+        public FolderNode AddFolder(FolderNode parent, string name)
+        {
+            var folder = new FolderNode { Id = NewId(), Store = parent.Store, Parent = parent };
+            folder["name"] = name;
+            parent.Folders.Add(folder);
+            Raise(MailboxChange.Created, parent.Store, true, folder.Id, parent.Id);
+            return folder;
+        }
+
+        /// <summary>Deletes a folder: into Deleted Items (keeping its entry id), or for good when it is there already.</summary>
+        public void DeleteFolder(FolderNode folder)
+        {
+            var deleted = DefaultFolder(folder.Store, OlDefaultFolders.olFolderDeletedItems);
+            var old = folder.Parent;
+            old.Folders.Remove(folder);
+            if (deleted != null && !deleted.Tree().Contains(old))
+            {
+                folder.Parent = deleted;
+                deleted.Folders.Add(folder);
+                Raise(MailboxChange.Moved, folder.Store, true, folder.Id, deleted.Id, folder.Id, old.Id);
+                return;
+            }
+            Raise(MailboxChange.Deleted, folder.Store, true, folder.Id, old.Id);
+        }
+
+        /// <summary>
+        /// Applies one line of a changes file, fields separated by "|": add-item|FOLDER|CLASS|SUBJECT,
+        /// modify-item|ITEM|FIELD|VALUE, move-item|ITEM|FOLDER, delete-item|ITEM, add-folder|FOLDER|NAME,
+        /// delete-folder|FOLDER. Folders are named by entry id or name, items by entry id or Subject.
+        /// </summary>
+        public void Apply(string line)
+        {
+            var f = line.Split('|').Select(p => p.Trim()).ToArray();
+            var all = Stores.SelectMany(s => s.Root.Tree()).ToList();
+            FolderNode Folder(int i) => all.FirstOrDefault(x => x.Id == f[i] || x["name"] == f[i]) ?? throw NotFound("Folder " + f[i]);
+            ItemNode Item(int i) => all.SelectMany(x => x.Items).FirstOrDefault(x => x.Id == f[i] || x["Subject"] == f[i]) ?? throw NotFound("Item " + f[i]);
+            switch (f[0])
+            {
+                case "add-item": AddItem(Folder(1), f[2], f[3]); break;
+                case "modify-item": ModifyItem(Item(1), f[2], f[3]); break;
+                case "move-item": MoveItem(Item(1), Folder(2)); break;
+                case "delete-item": DeleteItem(Item(1)); break;
+                case "add-folder": AddFolder(Folder(1), f[2]); break;
+                case "delete-folder": DeleteFolder(Folder(1)); break;
+                default: throw new ArgumentException("Unknown change: " + line);
+            }
+        }
+
+        private void Raise(string kind, StoreNode store, bool isFolder, string id, string parentId, string oldId = null, string oldParentId = null)
+        {
+            Changed?.Invoke(new MailboxChange
+            {
+                Kind = kind, Store = store, IsFolder = isFolder, Id = id, ParentId = parentId, OldId = oldId, OldParentId = oldParentId
+            });
+        }
+    }
+
+    /// <summary>
+    /// A change made to the mailbox: its kind, the store, whether a folder or an item changed, its
+    /// entry id and parent folder id, and for a move the ones it had before.
+    /// </summary>
+    public sealed class MailboxChange
+    {
+        public const string Created = "created";
+        public const string Deleted = "deleted";
+        public const string Modified = "modified";
+        public const string Moved = "moved";
+
+        public string Kind { get; set; }
+
+        public StoreNode Store { get; set; }
+
+        public bool IsFolder { get; set; }
+
+        public string Id { get; set; }
+
+        public string ParentId { get; set; }
+
+        public string OldId { get; set; }
+
+        public string OldParentId { get; set; }
     }
 
     /// <summary>

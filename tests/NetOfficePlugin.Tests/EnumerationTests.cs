@@ -26,7 +26,7 @@ namespace NetOfficePlugin.Tests
     /// Logon, enumeration and document data (J4-J8) through the sources, the way the host calls them,
     /// on the sample mailbox and on changed copies of it.
     /// </summary>
-    public class EnumerationTests : IDisposable
+    public class EnumerationTests : OutlookFixture
     {
         private const string Store = "0000000038A1BB1005E5101AA1BB08002B2A56C20000454D534D44422E444C4C00000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
         private const string Inbox = Store + @"\00000000A1B2C3D4E5F60718293A4B5C6D7E8F9001000002";
@@ -35,31 +35,6 @@ namespace NetOfficePlugin.Tests
         private const string Ann = "00000000DCA740C8C042101AB4B908002B2FE18201000000000000002F6F3D436F6E746F736F2F636E3D6173";
         private static readonly string Mapi = OutlookPlugin.ContentFormatMapi.ToString();
         private static readonly string StreamFormat = DocumentContentFormat.Stream.ToString();
-
-        private readonly string m_directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "enum" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly string m_sample;
-        private readonly string m_mailbox = Environment.GetEnvironmentVariable("OUTLOOK_STUB_MAILBOX");
-
-        public EnumerationTests()
-        {
-            var directory = new FileInfo(GetType().Assembly.Location).Directory;
-            while (!File.Exists(Path.Combine(directory.FullName, "stubs", "NetOffice", "sample-mailbox.xml")))
-                directory = directory.Parent;
-            m_sample = File.ReadAllText(Path.Combine(directory.FullName, "stubs", "NetOffice", "sample-mailbox.xml"));
-            OutlookRegistry.Write("16.0", m_directory);
-            SetVersion((OutlookPlugin.Version)(-1));
-            new OutlookPlugin().Initialize(new EntryPoint());
-            UseMailbox(m_sample);
-        }
-
-        public void Dispose()
-        {
-            ResetSession();
-            OutlookRegistry.Clear();
-            SetVersion((OutlookPlugin.Version)(-1));
-            Environment.SetEnvironmentVariable("OUTLOOK_STUB_MAILBOX", m_mailbox);
-            Directory.Delete(m_directory, true);
-        }
 
         [Fact]
         public void LogsOnOnceAndSharesTheSessionWithTheDefaultStoreFirst()
@@ -280,14 +255,6 @@ namespace NetOfficePlugin.Tests
 
         private static ElementDataFlags All => ElementDataFlags.PROVIDE_CONTENT | ElementDataFlags.PROVIDE_INFO | ElementDataFlags.PROVIDE_PROPERTIES;
 
-        private void UseMailbox(string xml)
-        {
-            var path = Path.Combine(m_directory, Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(path, xml);
-            Environment.SetEnvironmentVariable("OUTLOOK_STUB_MAILBOX", path);
-            ResetSession();
-        }
-
         private static DocumentSourceMonitor Source(string id)
         {
             var sources = new List<Plugin.SourceDescriptor>();
@@ -373,27 +340,6 @@ namespace NetOfficePlugin.Tests
         private static Session Current()
         {
             return (Session)SessionField("m_currentSession").GetValue(null);
-        }
-
-        private static FieldInfo SessionField(string name)
-        {
-            return typeof(Session).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-        }
-
-        /// <summary>
-        /// Drops the shared session and its stores, as the idle timer does, so that the next use logs on anew.
-        /// </summary>
-        private static void ResetSession()
-        {
-            Current()?.Dispose();
-            SessionField("m_currentSession").SetValue(null, null);
-            (SessionField("m_stores").GetValue(null) as IDisposable)?.Dispose();
-            SessionField("m_stores").SetValue(null, null);
-        }
-
-        private static void SetVersion(OutlookPlugin.Version version)
-        {
-            typeof(OutlookPlugin).GetField("m_version", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, version);
         }
 
         /// <summary>

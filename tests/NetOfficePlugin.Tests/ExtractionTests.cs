@@ -25,38 +25,13 @@ namespace NetOfficePlugin.Tests
     /// Extraction of items, attachments, GAL entries and .msg files (J9-J12) through the extractors,
     /// the way the host calls them, on the sample mailbox, changed copies of it and saved .msg files.
     /// </summary>
-    public class ExtractionTests : IDisposable
+    public class ExtractionTests : OutlookFixture
     {
         private const string Store = "0000000038A1BB1005E5101AA1BB08002B2A56C20000454D534D44422E444C4C00000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
         private const string Archive = "0000000038A1BB1005E5101AA1BB08002B2A56C200006D737073742E646C6C000000000F1E2D3C4B5A69788796A5B4C3D2E1F0";
         private const string Report = "002 001";
         private static readonly string Mapi = OutlookPlugin.ContentFormatMapi.ToString();
         private static readonly string StreamFormat = DocumentContentFormat.Stream.ToString();
-
-        private readonly string m_directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "extract" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly string m_sample;
-        private readonly string m_mailbox = Environment.GetEnvironmentVariable("OUTLOOK_STUB_MAILBOX");
-
-        public ExtractionTests()
-        {
-            var directory = new FileInfo(GetType().Assembly.Location).Directory;
-            while (!File.Exists(Path.Combine(directory.FullName, "stubs", "NetOffice", "sample-mailbox.xml")))
-                directory = directory.Parent;
-            m_sample = File.ReadAllText(Path.Combine(directory.FullName, "stubs", "NetOffice", "sample-mailbox.xml"));
-            OutlookRegistry.Write("16.0", m_directory);
-            SetVersion((OutlookPlugin.Version)(-1));
-            new OutlookPlugin().Initialize(new EntryPoint());
-            UseMailbox(m_sample);
-        }
-
-        public void Dispose()
-        {
-            ResetSession();
-            OutlookRegistry.Clear();
-            SetVersion((OutlookPlugin.Version)(-1));
-            Environment.SetEnvironmentVariable("OUTLOOK_STUB_MAILBOX", m_mailbox);
-            Directory.Delete(m_directory, true);
-        }
 
         [Theory]
         [InlineData(Report, "IPM.Note", "category", "Finance; Important", "Hi Ann,\r\nthe Q1 report is attached.\r\nBob")]
@@ -307,32 +282,6 @@ namespace NetOfficePlugin.Tests
             }
 
             return data.ToArray();
-        }
-
-        private void UseMailbox(string xml)
-        {
-            var path = Path.Combine(m_directory, Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(path, xml);
-            Environment.SetEnvironmentVariable("OUTLOOK_STUB_MAILBOX", path);
-            ResetSession();
-        }
-
-        /// <summary>
-        /// Drops the shared session and its stores, so that the next use logs on to the mailbox file now named.
-        /// </summary>
-        private static void ResetSession()
-        {
-            var current = typeof(Session).GetField("m_currentSession", BindingFlags.NonPublic | BindingFlags.Static);
-            var stores = typeof(Session).GetField("m_stores", BindingFlags.NonPublic | BindingFlags.Static);
-            (current.GetValue(null) as IDisposable)?.Dispose();
-            current.SetValue(null, null);
-            (stores.GetValue(null) as IDisposable)?.Dispose();
-            stores.SetValue(null, null);
-        }
-
-        private static void SetVersion(OutlookPlugin.Version version)
-        {
-            typeof(OutlookPlugin).GetField("m_version", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, version);
         }
 
         /// <summary>

@@ -149,7 +149,7 @@ namespace NetOfficePlugin.Tests
 
         private static OutlookPlugin.Version Detect()
         {
-            typeof(OutlookPlugin).GetField("m_version", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, (OutlookPlugin.Version)(-1));
+            OutlookFixture.SetVersion((OutlookPlugin.Version)(-1));
             return OutlookPlugin.GetOutlookVersion();
         }
     }

@@ -487,8 +487,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 
                     IList<FolderId> folderIdsInStore = DefaultStoreFolderInfoCache[StoreId];
 
-                    // add fake protection vs exchange root folder
-                    return !folderIdsInStore.Contains(folder.FolderUri.FolderIds[0]);
+                    // add fake protection vs exchange root folder; the root itself has no folder id
+                    return folder.FolderUri.FolderIds.Length > 0 && !folderIdsInStore.Contains(folder.FolderUri.FolderIds[0]);
                 }
                 return storeDefaultFolderInfo[folder.EntryId].IsIgnoredSpecial;
             }

@@ -22,6 +22,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers
             // MsgStoreNotifiers is a process-wide singleton. Constructing another Notifiers
             // replaces the callback for every instance.
             MsgStoreNotifiers.InitializeInstance(callback);
+            MapiTableNotifiers.InitializeInstance(callback as IMapiTableNotifierCallback);
             // The table notifier singleton is handed to the session at this point. A later Reset
             // of that class does not reach this session.
             Session = new MapiSession(MapiTableNotifiers.Instance, configuration);
