@@ -129,7 +129,7 @@ namespace NetOffice.OutlookApi
         public object this[int index] => OutlookItem.Create(this, At(((FolderNode)Data).Items, index));
     }
 
-    /// <summary>Reads MAPI properties by schema URI; null when the property is not set.</summary>
+    /// <summary>Reads MAPI properties by schema URI; one that is not set fails with MAPI_E_NOT_FOUND, as in Outlook.</summary>
     public class PropertyAccessor : COMObject
     {
         internal PropertyAccessor(COMObject parentObject)
@@ -137,6 +137,7 @@ namespace NetOffice.OutlookApi
         {
         }
 
-        public object GetProperty(string schemaName) => Data.GetProperty(schemaName);
+        public object GetProperty(string schemaName) => Data.GetProperty(schemaName)
+            ?? throw new System.Runtime.InteropServices.COMException("The property \"" + schemaName + "\" is unknown or cannot be found.", unchecked((int)0x8004010F));
     }
 }

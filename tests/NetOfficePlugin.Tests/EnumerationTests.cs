@@ -141,7 +141,7 @@ namespace NetOfficePlugin.Tests
             UseMailbox(m_sample.Replace("  <gal>",
                 "<store id=\"" + publicStore + "\" name=\"Public\" type=\"olExchangePublicFolder\"><folder id=\"P1\" name=\"Public Folders\"/></store>" +
                 "<store id=\"00000000CDCD\" name=\"Team\" file=\"\\\\fileserver\\share\\team.pst\"><folder id=\"T1\" name=\"Team\"/></store>" +
-                "<store id=\"00000000EFEF\" name=\"Delegate\" type=\"olExchangeMailbox\"><folder id=\"D1\" name=\"Delegate\"/></store><gal>"));
+                "<store id=\"00000000EFEF\" name=\"Delegate\" type=\"olExchangeMailbox\"><property name=\"proptag/0x6632000B\">false</property><folder id=\"D1\" name=\"Delegate\"/></store><gal>"));
             using (var mail = Source("OutlookMail"))
             {
                 var configuration = ((OutlookSource)mail).Configuration;
