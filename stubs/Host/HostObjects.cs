@@ -58,56 +58,6 @@ namespace SearchPlatformHost
     }
 
     /// <summary>
-    /// An IStream over a managed stream, for the extractor's output.
-    /// </summary>
-    internal sealed class HostStream : IStream
-    {
-        private readonly Stream m_stream;
-
-        public HostStream(Stream stream)
-        {
-            m_stream = stream;
-        }
-
-        public void Read(byte[] pv, int cb, IntPtr pcbRead)
-        {
-            int read = m_stream.Read(pv, 0, cb);
-            if (pcbRead != IntPtr.Zero)
-                Marshal.WriteInt32(pcbRead, read);
-        }
-
-        public void Write(byte[] pv, int cb, IntPtr pcbWritten)
-        {
-            m_stream.Write(pv, 0, cb);
-            if (pcbWritten != IntPtr.Zero)
-                Marshal.WriteInt32(pcbWritten, cb);
-        }
-
-        public void Seek(long dlibMove, int dwOrigin, IntPtr plibNewPosition)
-        {
-            long position = m_stream.Seek(dlibMove, (SeekOrigin)dwOrigin);
-            if (plibNewPosition != IntPtr.Zero)
-                Marshal.WriteInt64(plibNewPosition, position);
-        }
-
-        public void SetSize(long libNewSize) => m_stream.SetLength(libNewSize);
-
-        public void CopyTo(IStream pstm, long cb, IntPtr pcbRead, IntPtr pcbWritten) => throw new NotSupportedException();
-
-        public void Commit(int grfCommitFlags) => m_stream.Flush();
-
-        public void Revert() => throw new NotSupportedException();
-
-        public void LockRegion(long libOffset, long cb, int dwLockType) => throw new NotSupportedException();
-
-        public void UnlockRegion(long libOffset, long cb, int dwLockType) => throw new NotSupportedException();
-
-        public void Stat(out STATSTG pstatstg, int grfStatFlag) => pstatstg = new STATSTG { type = 2, cbSize = m_stream.Length };
-
-        public void Clone(out IStream ppstm) => throw new NotSupportedException();
-    }
-
-    /// <summary>
     /// Prints what an enumeration finds, asks for all data of everything, and keeps the sub-source
     /// URIs so that the host can descend into them.
     /// </summary>

@@ -271,7 +271,7 @@ The Outlook stand-in reads the mailbox file named by the environment variable OU
                 Exception error = null;
                 try
                 {
-                    extractor.ExtractData(uri, contentType, format, content, outputType, new HostStream(output), properties,
+                    extractor.ExtractData(uri, contentType, format, content, outputType, new Priritia.Common.Library.COM.ComStream(output), properties,
                                           new ExtractCallback(extractor, uri, format, content, outputType, indent + "  "),
                                           ExtractionFlags.EXTRACT_SUB_DOCUMENTS, 0);
                 }

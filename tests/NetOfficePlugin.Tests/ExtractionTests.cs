@@ -222,7 +222,7 @@ namespace NetOfficePlugin.Tests
             var body = new MemoryStream();
             try
             {
-                extractor.ExtractData(uri, type, extracted.Format, extracted.Content, output, new HostStream(body), properties, extracted,
+                extractor.ExtractData(uri, type, extracted.Format, extracted.Content, output, new Priritia.Common.Library.COM.ComStream(body), properties, extracted,
                                       ExtractionFlags.EXTRACT_SUB_DOCUMENTS, 0);
             }
             catch (Exception e)
