@@ -1,5 +1,5 @@
 // Stand-in for the indexing host ("Search Platform"): the host-side objects it hands to the plug-in
-// (entry point, document info, property list, output stream, state control and the enumeration,
+// (entry point, document info, property list, state control and the enumeration,
 // extraction and monitoring callbacks), each printing what the plug-in gives it.
 namespace SearchPlatformHost
 {
@@ -7,11 +7,9 @@ namespace SearchPlatformHost
     using System.Collections.Generic;
     using System.IO;
     using System.Runtime.InteropServices;
-    using System.Runtime.InteropServices.ComTypes;
     using Interop.GalvoviaShared;
     using Interop.IndexingPlugins;
     using Priritia.Plugins.CommonPlugin;
-    using STATSTG = System.Runtime.InteropServices.ComTypes.STATSTG;
 
     /// <summary>
     /// The host's factory of document infos and property lists.
