@@ -28,13 +28,10 @@ namespace NetOfficePlugin.Tests
     /// </summary>
     public class EnumerationTests : OutlookFixture
     {
-        private const string Store = "0000000038A1BB1005E5101AA1BB08002B2A56C20000454D534D44422E444C4C00000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
         private const string Inbox = Store + @"\00000000A1B2C3D4E5F60718293A4B5C6D7E8F9001000002";
         private const string Report = Inbox + @"\M00000000A1B2C3D4E5F60718293A4B5C6D7E8F9007000001";
         private const string Lunch = Inbox + @"\M00000000A1B2C3D4E5F60718293A4B5C6D7E8F9007000002";
         private const string Ann = "00000000DCA740C8C042101AB4B908002B2FE18201000000000000002F6F3D436F6E746F736F2F636E3D6173";
-        private static readonly string Mapi = OutlookPlugin.ContentFormatMapi.ToString();
-        private static readonly string StreamFormat = DocumentContentFormat.Stream.ToString();
 
         [Fact]
         public void LogsOnOnceAndSharesTheSessionWithTheDefaultStoreFirst()

@@ -27,11 +27,8 @@ namespace NetOfficePlugin.Tests
     /// </summary>
     public class ExtractionTests : OutlookFixture
     {
-        private const string Store = "0000000038A1BB1005E5101AA1BB08002B2A56C20000454D534D44422E444C4C00000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
         private const string Archive = "0000000038A1BB1005E5101AA1BB08002B2A56C200006D737073742E646C6C000000000F1E2D3C4B5A69788796A5B4C3D2E1F0";
         private const string Report = "002 001";
-        private static readonly string Mapi = OutlookPlugin.ContentFormatMapi.ToString();
-        private static readonly string StreamFormat = DocumentContentFormat.Stream.ToString();
 
         [Theory]
         [InlineData(Report, "IPM.Note", "category", "Finance; Important", "Hi Ann,\r\nthe Q1 report is attached.\r\nBob")]

@@ -21,7 +21,6 @@ namespace NetOfficePlugin.Tests
     public class MonitoringTests : OutlookFixture
     {
         private const string Id = "00000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
-        private const string Store = "0000000038A1BB1005E5101AA1BB08002B2A56C20000454D534D44422E444C4C" + Id;
         private const string Inbox = Store + @"\" + Id + "01000002";
         private const string Sent = Store + @"\" + Id + "01000003";
         private const string Deleted = Store + @"\" + Id + "01000004";

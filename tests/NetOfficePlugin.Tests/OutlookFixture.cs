@@ -13,6 +13,11 @@ namespace NetOfficePlugin.Tests
     /// </summary>
     public abstract class OutlookFixture : IDisposable
     {
+        /// <summary>The sample mailbox's default store.</summary>
+        protected const string Store = "0000000038A1BB1005E5101AA1BB08002B2A56C20000454D534D44422E444C4C00000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
+        protected static readonly string Mapi = OutlookPlugin.ContentFormatMapi.ToString();
+        protected static readonly string StreamFormat = Priritia.Common.Definitions.SearchPlatform.DocumentContentFormat.Stream.ToString();
+
         protected readonly string m_directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "outlook" + Guid.NewGuid().ToString("N"))).FullName;
         protected readonly string m_sample;
         private readonly string m_mailbox = Environment.GetEnvironmentVariable("OUTLOOK_STUB_MAILBOX");
