@@ -25,22 +25,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         /// </summary>
         private void ProcessContact(GalItem item, DocumentSourceEnumCallback sourceEnumCallback)
         {
-            string documentName = item.ItemId.ToString();
-            ElementDataFlags ret = sourceEnumCallback.OnDocumentFound(documentName);
-            if (!ret.HasFlag(ElementDataFlags.PROVIDE_INFO) && !ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
-            {
-                return;
-            }
-
-            IDocumentInfo documentInfo = ret.HasFlag(ElementDataFlags.PROVIDE_INFO) ? ProvideItemDocumentInfo(item) : null;
-            PropertyList documentProperties = null;
-            if (ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
-            {
-                documentProperties = CreatePropertyList();
-                ProvideSourceProperties(item, documentProperties);
-            }
-
-            sourceEnumCallback.ProvideDocumentData(documentName, documentInfo, documentProperties);
+            ReportDocument(item.ItemId.ToString(), item, ProvideSourceProperties, sourceEnumCallback);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Interop.IndexingPlugins;
 using Priritia.Common.Library.COM;
 using Priritia.Plugins.CommonPlugin;
@@ -74,7 +75,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
     /// </summary>
     private void ProcessItem(Item item, DocumentSourceEnumCallback sourceEnumCallback)
     {
-      string documentName = item.DocumentName;
+      ReportDocument(item.DocumentName, item, ProvideItemProperties, sourceEnumCallback);
+    }
+
+    /// <summary>
+    /// Reports an item as a document of the given name and provides the info and the properties
+    /// (filled by provideProperties) that the host asks for.
+    /// </summary>
+    protected void ReportDocument(string documentName, Item item, Action<Item, PropertyList> provideProperties, DocumentSourceEnumCallback sourceEnumCallback)
+    {
       ElementDataFlags ret = sourceEnumCallback.OnDocumentFound(documentName);
       if (!ret.HasFlag(ElementDataFlags.PROVIDE_INFO) && !ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
         return;
@@ -84,7 +93,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
       if (ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
       {
         documentProperties = CreatePropertyList();
-        ProvideItemProperties(item, documentProperties);
+        provideProperties(item, documentProperties);
       }
 
       sourceEnumCallback.ProvideDocumentData(documentName, documentInfo, documentProperties);
