@@ -182,7 +182,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
         /// <summary>
         /// Activate Outlook folder and item change monitoring.
         /// </summary>
-        public static void EnableSourceMonitoring(Managed.Notifiers.IMsgStoreNotifierCallback callback, OutlookConfiguration configuration)
+        public static void EnableSourceMonitoring(Managed.Notifiers.IStoreNotifiersCallback callback, OutlookConfiguration configuration)
         {
             // Only one notifier is kept; a second call logs an error and keeps the first. The
             // notifier is built, opened and registered on the plugin's messaging thread.

@@ -29,7 +29,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
   /// </summary>
   public abstract partial class OutlookSource : DocumentSourceMonitor,
     IConfigurablePlugin,
-    IMsgStoreNotifierCallback, IMapiTableNotifierCallback
+    IStoreNotifiersCallback, IMsgStoreNotifierCallback, IMapiTableNotifierCallback
   {
     #region Members
 

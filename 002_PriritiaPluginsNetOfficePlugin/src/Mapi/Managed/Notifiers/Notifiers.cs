@@ -16,13 +16,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers
         /// <param name="callback">implement the interface IStoreNotifiersCallback to receive the notification</param>
         /// <param name="configuration">configuration to connect with Outlook</param>
         /// <param name="storeName">To receive notifications from a message store other than the default: store name, leave empty to handle default store</param>
-        public Notifiers(IMsgStoreNotifierCallback callback, OutlookConfiguration configuration, string storeName = "")
+        public Notifiers(IStoreNotifiersCallback callback, OutlookConfiguration configuration, string storeName = "")
         {
             m_storeName = storeName;
             // MsgStoreNotifiers is a process-wide singleton. Constructing another Notifiers
             // replaces the callback for every instance.
             MsgStoreNotifiers.InitializeInstance(callback);
-            MapiTableNotifiers.InitializeInstance(callback as IMapiTableNotifierCallback);
+            MapiTableNotifiers.InitializeInstance(callback);
             // The table notifier singleton is handed to the session at this point. A later Reset
             // of that class does not reach this session.
             Session = new MapiSession(MapiTableNotifiers.Instance, configuration);
