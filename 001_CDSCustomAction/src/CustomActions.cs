@@ -303,7 +303,7 @@ namespace CDS.CustomAction
                 IEnumerable<Process> outlookExecutablesFound = GetProcessList(installLocation, ProcessGroup.OutlookConnector);
                 foreach (var desktopSearchProcess in desktopSearchExecutablesFound)
                 {
-                    var fullFileName = desktopSearchProcess.MainModule.FileName.ToLower();
+                    var fullFileName = desktopSearchProcess.MainModule.FileName;
                     var startInfo = new ProcessStartInfo(fullFileName) { Arguments = "/shutdown" };
                     Process.Start(startInfo);
                     WaitAndKillProcess(desktopSearchProcess, session);
@@ -1149,7 +1149,7 @@ namespace CDS.CustomAction
 
             // Read while the process runs: Mono can't name a process that has exited.
             var processName = process.ProcessName;
-            process.WaitForExit(WaitForExitTimeout);
+            WaitProcessExit(process, WaitForExitTimeout);
 
             if (!process.HasExited)
             {
@@ -1283,14 +1283,14 @@ namespace CDS.CustomAction
 
             try
             {
-                installLocation = installLocation.ToLower().TrimEnd('\\');
+                installLocation = installLocation.TrimEnd('\\');
                 IEnumerable<Process> cds3Processes = GetProcessList(installLocation, ProcessGroup.DesktopSearch3);
                 IEnumerable<Process> outlookProcesses = GetProcessList(installLocation, ProcessGroup.OutlookConnector);
                 foreach (var desktopSearch3Process in cds3Processes)
                 {
                     if (!desktopSearch3Process.HasExited)
                     {
-                        var fullFileName = desktopSearch3Process.MainModule.FileName.ToLower();
+                        var fullFileName = desktopSearch3Process.MainModule.FileName;
                         var startInfo = new ProcessStartInfo(fullFileName) { Arguments = "/close" };
                         Process.Start(startInfo);
 

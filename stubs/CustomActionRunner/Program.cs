@@ -34,7 +34,18 @@ namespace CustomActionRunner
                 return 2;
             }
 
-            var result = (ActionResult)action.Invoke(null, new object[] { new Session(properties, Console.Out) });
+            ActionResult result;
+            try
+            {
+                result = (ActionResult)action.Invoke(null, new object[] { new Session(properties, Console.Out) });
+            }
+            catch (TargetInvocationException exception)
+            {
+                // The installer logs an exception that a custom action lets out, and the action fails.
+                Console.WriteLine(exception.InnerException);
+                result = ActionResult.Failure;
+            }
+
             Console.WriteLine("result: " + result);
             return result == ActionResult.Failure ? 1 : 0;
         }

@@ -73,19 +73,22 @@ namespace CDSCustomAction.Tests
         [Fact]
         public void CloseRunningAppStopsTheAppAndTheOutlookConnector()
         {
-            var app = this.Start(this.Program("priritia.desktopsearch.exe"));
-            var connector = this.Start(this.Program("desktopsearchoutlookconnector.exe"));
-            File.Copy("connector.so", Path.Combine(this.dir, "SearchPlatformPlugIns.dll"));
+            var installLocation = Path.Combine(this.dir, "Priritia", "Desktop Search 5");
+            var app = this.Start(this.Program(Path.Combine(installLocation, "Priritia.DesktopSearch.exe")));
+            var connector = this.Start(this.Program(Path.Combine(installLocation, "DesktopSearchOutlookConnector.exe")));
+            File.Copy("connector.so", Path.Combine(installLocation, "SearchPlatformPlugIns.dll"));
 
             // The installer's runner is not the parent of the processes it closes, as on a real installation.
-            var runner = Process.Start(new ProcessStartInfo("mono", "CustomActionRunner.exe CloseRunningApp \"INSTALLLOCATION=" + this.dir + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            var runner = Process.Start(new ProcessStartInfo("mono", "CustomActionRunner.exe CloseRunningApp \"INSTALLLOCATION=" + installLocation + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             var output = runner.StandardOutput.ReadToEnd();
             runner.WaitForExit();
 
             Assert.EndsWith("result: Success", output.Trim());
             Assert.True(app.WaitForExit(5000) && connector.WaitForExit(5000), output);
+            Assert.Contains("Process Priritia.DesktopSearch has exited gracefully", output);
             Assert.Contains("Asked Outlook connector to shutdown gracefully", output);
-            Assert.Contains("ShutdownOutlookConnector", File.ReadAllText(Path.Combine(this.dir, "trace.log")));
+            Assert.Contains("Process DesktopSearchOutlookConnector has exited gracefully", output);
+            Assert.Contains("ShutdownOutlookConnector", File.ReadAllText(Path.Combine(installLocation, "trace.log")));
         }
 
         [Fact]
@@ -160,27 +163,31 @@ namespace CDSCustomAction.Tests
         }
 
         [Fact]
-        public void UninstallCds3RunsTheUninstallerOfEachEditionAndReportsAFailure()
+        public void UninstallCds3ClosesAndRunsTheUninstallerOfEachEditionAndReportsAFailure()
         {
             var editions = new[] { "Priritia", "PriritiaPro" };
+            var roots = new[] { "CDS3 Home", "CDS3 Pro" }.Select(name => Path.Combine(this.dir, "Priritia", name)).ToArray();
             for (var i = 0; i < editions.Length; i++)
             {
-                var root = Path.Combine(this.dir, editions[i].ToLower());
+                var root = roots[i];
                 Directory.CreateDirectory(root);
                 File.WriteAllText(Path.Combine(root, "uninst.exe"), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/uninstalled\"\nexit " + i + "\n");
-                Process.Start("chmod", "+x " + Path.Combine(root, "uninst.exe")).WaitForExit();
+                Process.Start("chmod", "+x \"" + Path.Combine(root, "uninst.exe") + "\"").WaitForExit();
                 using (var key = LocalMachine32.CreateSubKey(@"SOFTWARE\DesktopSearch\" + editions[i]))
                 {
                     key.SetValue("RootFolder", root);
                 }
             }
 
+            var app = this.Start(this.Program(Path.Combine(roots[1], "DesktopSearch.exe")));
             try
             {
                 var result = Run(CustomActions.UninstallCds3, "FailedCds3Uninstall=CDS 3 could not be uninstalled");
 
                 Assert.Equal(ActionResult.Failure, result.Item1);
-                Assert.All(editions, edition => Assert.Equal("/silent", File.ReadAllText(Path.Combine(this.dir, edition.ToLower(), "uninstalled")).Trim()));
+                Assert.True(app.HasExited);
+                Assert.Contains("Process DesktopSearch has exited gracefully", result.Item2);
+                Assert.All(roots, root => Assert.Equal("/silent", File.ReadAllText(Path.Combine(root, "uninstalled")).Trim()));
                 Assert.Contains("message (User, flags 0x10): CDS 3 could not be uninstalled", result.Item2);
             }
             finally
@@ -238,7 +245,8 @@ namespace CDSCustomAction.Tests
         private string Program(string name)
         {
             var path = Path.Combine(this.dir, name);
-            Process.Start("gcc", "-o " + path + " fakeapp.c").WaitForExit();
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Process.Start("gcc", "-o \"" + path + "\" fakeapp.c").WaitForExit();
             return path;
         }
 
