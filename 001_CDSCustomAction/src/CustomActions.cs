@@ -651,9 +651,18 @@ namespace CDS.CustomAction
 
             try
             {
-                using (Process.Start(processStartInfo))
+                using (var process = Process.Start(processStartInfo))
                 {
-                    session.Log("Outlook connector unregistered");
+                    WaitProcessExit(process, WaitForExitTimeout);
+                    if (!process.HasExited || process.ExitCode != 0)
+                    {
+                        result = ActionResult.Failure;
+                        session.Log("Failure while unregistering Outlook connector");
+                    }
+                    else
+                    {
+                        session.Log("Outlook connector unregistered");
+                    }
                 }
             }
             catch (Exception ex)
@@ -1117,7 +1126,8 @@ namespace CDS.CustomAction
 
             if (process != null)
             {
-                isRunningSuccessfully = process.ExitCode == 0;
+                isRunningSuccessfully = process.HasExited && process.ExitCode == 0;
+                process.Dispose();
             }
 
             return isRunningSuccessfully;

@@ -219,13 +219,7 @@ namespace CDSCustomAction.Tests
         {
             this.Program("DesktopSearchOutlookConnector.exe");
             Assert.Equal(ActionResult.Success, Run(CustomActions.UninstallOutlookConnector, "INSTALLLOCATION=" + this.dir).Item1);
-            var trace = Path.Combine(this.dir, "trace.log");
-            for (var i = 0; i < 50 && !File.Exists(trace); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Assert.Equal("--unregserver", File.ReadAllText(trace).Trim());
+            Assert.Equal("--unregserver", File.ReadAllText(Path.Combine(this.dir, "trace.log")).Trim());
         }
 
         private static Tuple<ActionResult, string> Run(Func<Session, ActionResult> action, params string[] properties)
