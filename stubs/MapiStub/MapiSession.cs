@@ -168,9 +168,9 @@ namespace MapiStub
 
         public HResult QueryPosition(IntPtr lpulRow, IntPtr lpulNumerator, IntPtr lpulDenominator) => MapiSession.NoSupport;
 
-        public HResult FindRow(out IntPtr lpRestriction, uint bkOrigin, uint ulFlags) => MapiSession.Unsupported(out lpRestriction);
+        public HResult FindRow(IntPtr lpRestriction, uint bkOrigin, uint ulFlags) => MapiSession.NoSupport;
 
-        public HResult Restrict(out IntPtr lpRestriction, uint ulFlags) => MapiSession.Unsupported(out lpRestriction);
+        public HResult Restrict(IntPtr lpRestriction, uint ulFlags) => MapiSession.NoSupport;
 
         public HResult CreateBookmark(IntPtr lpbkPosition) => MapiSession.NoSupport;
 

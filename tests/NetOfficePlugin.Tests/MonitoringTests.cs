@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Interop.IndexingPlugins;
 using NetOffice.OutlookApi.Model;
 using Priritia.Plugins.CommonPlugin;
 using Priritia.Plugins.NetOfficePlugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
+using Priritia.Plugins.NetOfficePlugin.Mapi.Managed;
 using Priritia.Plugins.NetOfficePlugin.Sources;
 using SearchPlatformHost;
 using Xunit;
@@ -113,6 +115,27 @@ namespace NetOfficePlugin.Tests
 
             Assert.Equal(Enumerable.Repeat(@"modified document " + Inbox + @"\M" + Id + "07000002", 2), m_reports);
         }
+
+        [Fact]
+        public void AdviseSinkTakesMapisNativeCallAndAnswersIt()
+        {
+            // MAPI calls OnNotify(cNotify, lpNotifications) through the sink's vtable, after the three IUnknown slots.
+            var received = new List<string>();
+            IntPtr sink = Marshal.GetComInterfaceForObject(new MapiAdviseSink((count, notifications) => received.Add(count + " " + notifications)), typeof(IMapiAdviseSink));
+            try
+            {
+                var onNotify = (NativeOnNotify)Marshal.GetDelegateForFunctionPointer(Marshal.ReadIntPtr(Marshal.ReadIntPtr(sink), 3 * IntPtr.Size), typeof(NativeOnNotify));
+                Assert.Equal(0, onNotify(sink, 1, new IntPtr(64)));
+                Assert.Equal(new[] { "1 64" }, received);
+            }
+            finally
+            {
+                Marshal.Release(sink);
+            }
+        }
+
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        private delegate int NativeOnNotify(IntPtr sink, uint cNotify, IntPtr lpNotifications);
 
         private static void Change(string line)
         {

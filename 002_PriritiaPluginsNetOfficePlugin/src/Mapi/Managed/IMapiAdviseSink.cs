@@ -29,6 +29,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed
 		/// cNotify counts the notification structures at lpNotifications. Members of an
 		/// IUnknown-based COM interface must follow the vtable order.
 		/// </summary>
+		[PreserveSig]
 		[SupportByVersionAttribute("Outlook", 12, 14, 15)]
 		HResult OnNotify(UInt32 cNotify, IntPtr lpNotifications);
 	}
