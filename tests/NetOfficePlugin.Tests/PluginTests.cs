@@ -81,7 +81,7 @@ namespace NetOfficePlugin.Tests
         }
 
         [Theory]
-        [InlineData(@"S1", typeof(FolderUri))]
+        [InlineData(@"S1", typeof(StoreUri))]
         [InlineData(@"S1\F1\F2", typeof(FolderUri))]
         [InlineData(@"S1\F1\MI1", typeof(ItemUri))]
         [InlineData(@"S1\F1\MI1|2/report v2.txt", typeof(AttachmentUri))]
@@ -108,6 +108,8 @@ namespace NetOfficePlugin.Tests
             Assert.IsType<AttachmentId>(SubDocumentId.Wrap("4/"));
             Assert.Throws<OutlookMapiException>(() => SubDocumentId.Wrap("no separator"));
             Assert.Equal("Id", GalItemUri.Parse(SysUri.Wrap("Id")).GalItemId.ToString());
+            Assert.Null(GalItemUri.Parse(SysUri.Wrap(@"S1\F1\MI1"), false));
+            Assert.Throws<OutlookInvalidUriException>(() => GalItemUri.Parse(SysUri.Wrap(@"S1\F1")));
         }
 
         [Fact]

@@ -1,7 +1,10 @@
 using System;
 using Priritia.Common.Definitions.Uri;
+using Priritia.Common.Library.Exception;
+using Priritia.Common.Library.System.Strings;
 using Priritia.Common.Logging;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
+using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
 
 namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
 {
@@ -96,9 +99,18 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
 		/// <returns>The gal item uri.</returns>
 		public static GalItemUri Parse(SysUri uri, bool throwOnError = true)
 		{
-			// Any uri text is wrapped into a gal item id with no type test. Only what GalItemId
-			// itself checks applies.
-			return new GalItemUri(new GalItemId(uri.ToString()));
+			// A gal item uri is the entry's bare id: the source uri (empty) and the outlook uris,
+			// whose parts are separated by "\", are no gal item uri.
+			if (!StringType.IsNullOrEmpty(uri) && uri.ToString().IndexOf("\\", StringComparison.Ordinal) < 0)
+				return new GalItemUri(new GalItemId(uri.ToString()));
+
+			if (throwOnError)
+			{
+				throw new OutlookInvalidUriException("Could not parse gal item URI.")
+					.Describe("URI", uri);
+			}
+
+			return null;
 		}
 
 		#endregion

@@ -48,8 +48,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
             StoreId storeId;
             StringToParts(uri.ToString(), out storeId, out folderIds, out itemId, out subDocumentId);
 
-            // Text with no backslash yields an empty folder array, not null, so it parses as a
-            // FolderUri rather than a StoreUri.
+            // Text with no backslash yields no folder array, so it parses as a StoreUri.
             if (storeId != null)
             {
                 if (folderIds != null)
@@ -107,7 +106,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
             if (nextSlashIndex < 0)
             {
                 storeId = new StoreId(str);
-                folderIds = new FolderId[0];
+                folderIds = null;
                 return;
             }
             storeId = new StoreId(str.Substring(0, nextSlashIndex));
