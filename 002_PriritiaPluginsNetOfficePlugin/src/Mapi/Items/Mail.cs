@@ -426,13 +426,19 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 return htmlBody;
             }
 
+            // Only an onload attribute inside the body tag itself is removed.
+            var endIndexOfBodyTag = htmlBody.IndexOf(@">", startIndexOfBodyTag, StringComparison.Ordinal);
             var startIndexOfOnLoadAttribute = htmlBody.IndexOf(@"onload=""", startIndexOfBodyTag + @"<body".Length, StringComparison.OrdinalIgnoreCase);
-            if (startIndexOfOnLoadAttribute < 0)
+            if (startIndexOfOnLoadAttribute < 0 || startIndexOfOnLoadAttribute > endIndexOfBodyTag)
             {
                 return htmlBody;
             }
 
             var endIndexOfOnLoadAttribute = htmlBody.IndexOf(@"""", startIndexOfOnLoadAttribute + @"onload=""".Length, StringComparison.Ordinal);
+            if (endIndexOfOnLoadAttribute < 0)
+            {
+                return htmlBody;
+            }
 
             return htmlBody.Remove(startIndexOfOnLoadAttribute, endIndexOfOnLoadAttribute - startIndexOfOnLoadAttribute + 1);
         }

@@ -217,8 +217,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         }
 
         /// <summary>
-        /// Strips the first onload attribute found after the body tag. If there is no body tag or
-        /// no onload, the input is returned unchanged.
+        /// Strips the onload attribute of the body tag. If there is no body tag, no onload inside
+        /// it or no closing quote, the input is returned unchanged.
         /// </summary>
         private string RemoveOnLoadTagFromHtmlBody(string htmlBody)
         {
@@ -226,12 +226,16 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             if (startOfBodyTag < 0)
                 return htmlBody;
 
-            // The search starts just past "<body" and is case-insensitive.
+            // The search starts just past "<body" and is case-insensitive; an onload past the end
+            // of the body tag is not the body's.
+            var endOfBodyTag = htmlBody.IndexOf(">", startOfBodyTag, StringComparison.Ordinal);
             var startOfOnloadTag = htmlBody.IndexOf("onload=\"", startOfBodyTag + "<body".Length, StringComparison.OrdinalIgnoreCase);
-            if (startOfOnloadTag < 0)
+            if (startOfOnloadTag < 0 || startOfOnloadTag > endOfBodyTag)
                 return htmlBody;
 
             var endOfOnloadTag = htmlBody.IndexOf("\"", startOfOnloadTag + "onload=\"".Length, StringComparison.Ordinal);
+            if (endOfOnloadTag < 0)
+                return htmlBody;
             // Removes the text from "onload" through its closing quote. Example: <body
             // onload="f()"> becomes <body >, with the 12 characters onload="f()" taken out.
             return htmlBody.Remove(startOfOnloadTag, endOfOnloadTag - startOfOnloadTag + 1);
