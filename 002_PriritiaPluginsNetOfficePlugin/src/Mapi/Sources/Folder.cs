@@ -66,6 +66,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 
 				var ids = new List<FolderId>();
 				MAPIFolder folder = m_folder;
+				// Every parent proxy taken on the walk, released before the getter returns.
+				var parents = new List<COMObject>();
 
 				// Get a reference to the root Folder
 				while (loopProtection-- > 0)
@@ -79,6 +81,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 						// tried with "as", so a parent of any other type leaves both null and ends
 						// the walk through the else branch below.
 						comObject = folder.Parent as COMObject;
+						parents.Add(comObject);
 						parentFolder = comObject as MAPIFolder;
 						nameSpace = comObject as NameSpace;
 					}
@@ -101,9 +104,12 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 
 						// The NameSpace parent is reached only above the root folder, so the
 						// root's own EntryID is never added to ids.
-						return new FolderUri(
+						var folderUri = new FolderUri(
 							new StoreId(folder.StoreID),
 							ids.ToArray());
+
+						parents.ForEach(p => p?.Dispose());
+						return folderUri;
 					}
 					else
 						ids.Add(new FolderId(folder.EntryID));
@@ -126,15 +132,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 							new StoreId(folder.StoreID),
 							ids.ToArray());
 
-						// Only the last parent proxy is disposed here; proxies from earlier
-						// iterations and the NameSpace path above are not released by this getter.
-						if (comObject != null)
-							comObject.Dispose();
+						parents.ForEach(p => p?.Dispose());
 
 						return folderTemp;
 					}
 				}
 
+				parents.ForEach(p => p?.Dispose());
 				throw new OutlookMapiException("Could not get URI of MAPI folder.").Describe(LoggingProperties);
 			}
 		}
