@@ -574,16 +574,16 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 						    return (RenderingPosition >= 0 && Item.Type == NetOffice.OutlookApi.Enums.OlAttachmentType.olOLE);
 
 						case NetOffice.OutlookApi.Enums.OlBodyFormat.olFormatHTML:
-						    // The flags are compared for equality, so a missing or unreadable
-						    // value (-1) counts as not inline.
-						    return (AttachmentFlags == ATT_MHTML_REF);
+						    // The MHTML reference bit is tested among the other flags; a missing or
+						    // unreadable value (-1) counts as no flags, so not inline.
+						    return ((Math.Max(AttachmentFlags, 0) & ATT_MHTML_REF) != 0);
 
 					    // Try POM twice, first RTF then HTML
 					    case NetOffice.OutlookApi.Enums.OlBodyFormat.olFormatUnspecified:
                             // With an unknown format, a valid rendering position is taken as a
                             // sign of RTF, and the OLE test is applied. Otherwise the HTML flag
                             // test is used.
-                            return (RenderingPosition >= 0 ? (Item.Type == NetOffice.OutlookApi.Enums.OlAttachmentType.olOLE) : (AttachmentFlags == ATT_MHTML_REF));
+                            return (RenderingPosition >= 0 ? (Item.Type == NetOffice.OutlookApi.Enums.OlAttachmentType.olOLE) : ((Math.Max(AttachmentFlags, 0) & ATT_MHTML_REF) != 0));
 						
 						default:
 							// Any body format outside the four known values is treated as an error
@@ -657,7 +657,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     const string PR_ATTACH_FLAGS = @"http://schemas.microsoft.com/mapi/proptag/0x37140003";
                     object o = pa.GetProperty(PR_ATTACH_FLAGS);
 
-					// A missing property yields -1, which never equals a single flag constant.
+					// A missing property yields -1, which callers take as no flags.
 					return (null != o ? Convert.ToInt64(o) : -1);
 				}
                 catch (COMException err)
