@@ -367,7 +367,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
                                 attachment.SaveAsFile(tempFilePath);
                                 // The temporary path travels with the item so it is deleted when
                                 // the FileItem is disposed.
-                                return new FileItem(Session.GetItem(tempFilePath), tempFilePath);
+                                try
+                                {
+                                    return new FileItem(Session.GetItem(tempFilePath), tempFilePath);
+                                }
+                                catch
+                                {
+                                    File.Delete(tempFilePath);
+                                    throw;
+                                }
                             }
                         }
                     }

@@ -289,7 +289,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             // Save it to a file and gets a stream to the file.
             string fileName = Path.GetTempFileName();
 
-            Item.SaveAs(fileName);
+            try
+            {
+                Item.SaveAs(fileName);
+            }
+            catch
+            {
+                File.Delete(fileName);
+                throw;
+            }
 
             // The stream reads the file that was just saved, not the item in memory.
             return new TempFileStream(fileName);

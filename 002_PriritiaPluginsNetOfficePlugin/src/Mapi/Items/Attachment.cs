@@ -235,7 +235,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             // the file afterwards is up to TempFileStream.
             string tempFile = Path.GetTempFileName();
             
-            Item.SaveAsFile(tempFile);
+            try
+            {
+                Item.SaveAsFile(tempFile);
+            }
+            catch
+            {
+                File.Delete(tempFile);
+                throw;
+            }
 
             return new TempFileStream(tempFile);
         }

@@ -687,7 +687,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             // GetTempFileName creates a zero-length file with a unique name, so SaveAs writes into
             // a path that already exists and no other call in this process can take the same name.
             string fileName = Path.GetTempFileName();
-            this.Item.SaveAs(fileName);
+            try
+            {
+                this.Item.SaveAs(fileName);
+            }
+            catch
+            {
+                File.Delete(fileName);
+                throw;
+            }
             return new TempFileStream(fileName);
         }
         

@@ -354,7 +354,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         public override Stream ContentStream()
         {
             string filePath = Path.GetTempFileName();
-            Item.SaveAs(filePath);
+            try
+            {
+                Item.SaveAs(filePath);
+            }
+            catch
+            {
+                File.Delete(filePath);
+                throw;
+            }
             return new TempFileStream(filePath);
         }
 

@@ -359,7 +359,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         {
             // The item is saved to a new temp file. TempFileStream takes ownership of that file.
             var tmpFile = Path.GetTempFileName();
-            Item.SaveAs(tmpFile);
+            try
+            {
+                Item.SaveAs(tmpFile);
+            }
+            catch
+            {
+                File.Delete(tmpFile);
+                throw;
+            }
             return new TempFileStream(tmpFile);
         }
 

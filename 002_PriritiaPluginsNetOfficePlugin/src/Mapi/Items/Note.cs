@@ -45,7 +45,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         public override Stream ContentStream()
         {
             string fileName = Path.GetTempFileName();
-            Item.SaveAs(fileName);
+            try
+            {
+                Item.SaveAs(fileName);
+            }
+            catch
+            {
+                File.Delete(fileName);
+                throw;
+            }
             return new TempFileStream(fileName);
         }
 

@@ -122,7 +122,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         public override Stream ContentStream()
         {
             var tmpFile = Path.GetTempFileName();
-            Item.SaveAs(tmpFile);
+            try
+            {
+                Item.SaveAs(tmpFile);
+            }
+            catch
+            {
+                File.Delete(tmpFile);
+                throw;
+            }
             return new TempFileStream(tmpFile);
         }
 

@@ -166,7 +166,15 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 		{
 			// Build file name.
 			string fileName = Path.GetTempFileName();
-			((_TaskRequestItem)Item).SaveAs(fileName);
+			try
+			{
+				((_TaskRequestItem)Item).SaveAs(fileName);
+			}
+			catch
+			{
+				File.Delete(fileName);
+				throw;
+			}
 			// The stream owns the temporary file written by SaveAs; the caller disposes the stream
 			// when done with it.
 			return new TempFileStream(fileName);
