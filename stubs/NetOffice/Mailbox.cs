@@ -604,8 +604,8 @@ namespace NetOffice.OutlookApi.Model
                 case "39FE001E":
                 case "39FE001F":
                     return this["PrimarySmtpAddress"];
-                case "3A23001E":
-                case "3A23001F":
+                case "3A24001E":
+                case "3A24001F":
                     return this["BusinessFaxNumber"];
             }
             return null;

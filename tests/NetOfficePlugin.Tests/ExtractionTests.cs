@@ -32,6 +32,7 @@ namespace NetOfficePlugin.Tests
 
         [Theory]
         [InlineData(Report, "IPM.Note", "category", "Finance; Important", "Hi Ann,\r\nthe Q1 report is attached.\r\nBob")]
+        [InlineData(Report, "IPM.Note", "contact", "Carol White", "Hi Ann,\r\nthe Q1 report is attached.\r\nBob")]
         [InlineData("002 003", "IPM.Schedule.Meeting.Request", "meetinglocation", "Room 2", "Let's start the project.")]
         [InlineData("002 004", "IPM.TaskRequest", "thread", "Review the budget", "Please review the budget by Friday.")]
         [InlineData("A 002", "IPM.Post", "internal_contactclass", "1", "We move to the 3rd floor in January.")]
@@ -39,6 +40,7 @@ namespace NetOfficePlugin.Tests
         [InlineData("007 007|2024-01-15@10:00:00.0000000", "IPM.Appointment", "periodstartdate", "2024-01-15 10:00:00", "Status round.")]
         [InlineData("008 00A", "IPM.Contact", "email1", "carol.white@fabrikam.com", "")]
         [InlineData("009 00C", "IPM.Task", "taskowner", "Ann Smith", "Slides for the kickoff.")]
+        [InlineData("009 00C", "IPM.Task", "taskpercentcomplete", "50", "Slides for the kickoff.")]
         [InlineData("00A 00E", "IPM.StickyNote", "accountname", "Mailbox - Ann Smith", "Call the plumber\r\nbefore Thursday")]
         public void ExtractsEachItemKindsPropertiesAndBody(string item, string type, string property, string value, string body)
         {
@@ -107,6 +109,7 @@ namespace NetOfficePlugin.Tests
             Assert.Equal(new[] { "accountname" }, ann.Properties.Keys);
             Assert.Contains("\r\nN:Smith;Ann;;;\r\n", ann.Body);
             Assert.Contains("\r\nTEL;TYPE=cell:+1 555 0002\r\n", ann.Body);
+            Assert.Contains("\r\nTEL;TYPE=fax:+1 555 0003\r\n", ann.Body);
             Assert.Contains("\r\nEMAIL;TYPE=internet:sales@contoso.com\r\n", sales.Body);
             Assert.DoesNotContain("\r\nN:", sales.Body);
         }

@@ -189,7 +189,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 try
                 {
                     pa = CalendarWrapper.PropertyAccessor;
-                    object ob = pa.GetProperty(AppointmentSchemaId + "0x8214");
+                    object ob = pa.GetProperty(AppointmentSchemaId + "82140003");
                     // A missing value maps to label 0; the value is cast straight to int, so a
                     // non-integer property would throw an InvalidCastException rather than a
                     // COMException.

@@ -753,7 +753,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     pa = ItemWrapper.PropertyAccessor;
                     // The named property is read as a multi-valued string and returned as a list.
                     // A missing property gives null, not an empty list.
-                    var value = pa.GetProperty(CommonSchemaId + "0x0000853A");
+                    var value = pa.GetProperty(CommonSchemaId + "853A101F");
 
                     return value != null ? ((string[])value).ToList() : null;
                 }

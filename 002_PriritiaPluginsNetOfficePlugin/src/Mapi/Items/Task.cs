@@ -123,8 +123,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				try
 				{
-					// The value read from the task is multiplied by 100 before it is returned.
-					return 100 * ((_TaskItem)Item).PercentComplete;
+					// The task already gives the percentage (0 to 100).
+					return ((_TaskItem)Item).PercentComplete;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{

@@ -138,7 +138,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items.GalItems
                     propertyAccessor = ItemWrapper.PropertyAccessor;
                     // The fax number is read by raw MAPI property tag through the accessor, not
                     // through a named property on the wrapper.
-                    object value = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3A23001E");
+                    object value = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3A24001E");
                     // Guarded so that a missing property gives null instead of failing the cast.
                     return value != null ? (string) value : null;
                 }
