@@ -56,7 +56,7 @@ namespace NetOfficePlugin.Tests
         {
             var headerOnly = Extract(Uri("002 002"), "IPM.Note");
             Assert.IsType<OutlookNoContentException>(headerOnly.Error);
-            Assert.Equal("Carol White", headerOnly.Properties["from"]);
+            Assert.Equal("Carol White <carol.white@fabrikam.com>", headerOnly.Properties["from"]);
             Assert.Equal("", headerOnly.Body);
 
             Assert.IsType<PluginInvalidArgumentException>(Extract(Uri(Report), "IPM.Note", DocumentContentFormat.Storage.ToString()).Error);
@@ -156,10 +156,10 @@ namespace NetOfficePlugin.Tests
             var sent = Extract(Uri("003 006"), "IPM.Note").Properties;
 
             Assert.Equal("Bob Jones <bob.jones@contoso.com>", Extract(Uri("002 004"), "IPM.TaskRequest").Properties["from"]);
-            Assert.Equal("Nobody; Sales Team <" + sales + ">", received.Properties["tocc"]);
+            Assert.Equal("Nobody <nobody@example.org>; Sales Team <" + sales + ">", received.Properties["tocc"]);
             Assert.Equal("True", received.Properties["receivedmail"]);
             Assert.Equal("Ann Smith <ann.smith@contoso.com>", sent["from"]);
-            Assert.Equal("Carol White", sent["to"]);
+            Assert.Equal("Carol White <carol.white@fabrikam.com>", sent["to"]);
             Assert.Equal("True", sent["sentmail"]);
             Assert.Equal("ann.smith@contoso.com", sent["accountemail"]);
 

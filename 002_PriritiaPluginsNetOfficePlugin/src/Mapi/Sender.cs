@@ -188,11 +188,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                         string address = null;
 
                         // exchange addresses are stored as X.500 addresses inside SMTP recipients
-                        // whereas here we want actual SMTP addresses
+                        // whereas here we want actual SMTP addresses; other senders give their
+                        // address as it is.
 
                         if (AddressType != "EX")
                         {
-                            return Name;
+                            string itemAddress = m_item.Address;
+                            return !String.IsNullOrEmpty(itemAddress) ? String.Format("{0} <{1}>", Name, itemAddress) : Name;
                         }
 
                         // The Exchange user's primary SMTP address is tried first. A non-offline

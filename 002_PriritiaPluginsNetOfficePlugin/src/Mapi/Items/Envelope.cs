@@ -403,9 +403,10 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         private string GetAddressFromRecipient(NetOffice.OutlookApi.Recipient recipient) {   
             using (var addressEntry = recipient.AddressEntry) {
                 string address = null;
-                // Entries that are not "EX" give the display name only, with no address appended.
+                // Entries that are not "EX" already hold their internet address.
                 if (addressEntry.Type != "EX") {
-                    return addressEntry.Name;
+                    address = addressEntry.Address;
+                    return !string.IsNullOrEmpty(address) ? string.Format("{0} <{1}>", addressEntry.Name, address) : addressEntry.Name;
                 }
                 try
                 {
