@@ -94,9 +94,10 @@ namespace NetOffice.OutlookApi
             return MAPIFolder.Of(this, Box.FindFolder(entryIDFolder, entryIDStore as string));
         }
 
+        /// <summary>The item with this entry id; without a store id it is looked up in the default store only.</summary>
         public object GetItemFromID(string entryIDItem, object entryIDStore = null)
         {
-            return OutlookItem.Create(this, Box.FindItem(entryIDItem, entryIDStore as string) ?? throw Mailbox.NotFound("Item " + entryIDItem));
+            return OutlookItem.Create(this, Box.FindItem(entryIDItem, entryIDStore as string ?? Box.DefaultStore?.Id) ?? throw Mailbox.NotFound("Item " + entryIDItem));
         }
 
         /// <summary>Opens a .msg file as an item that belongs to no folder.</summary>

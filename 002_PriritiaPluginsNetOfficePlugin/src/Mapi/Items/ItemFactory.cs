@@ -52,7 +52,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 // here would release the COM object too early, causing an exception to be thrown (null reference).
                 result = GetItemFromNetOfficeItem(netOfficeItem, session, itemUri.StoreId);
             }
-            catch (NotSupportedException)
+            catch (Exception)
             {
                 netOfficeItem.Dispose();
                 throw;
@@ -99,7 +99,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 // here would release the COM object too early, causing an exception to be thrown (null reference).
                 return GetItemFromNetOfficeItem(netOfficeItem, session);
             }
-            catch (NotSupportedException)
+            catch (Exception)
             {
                 netOfficeItem.Dispose();
                 throw;
@@ -210,8 +210,21 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 
         private static object GetOutlookBaseItem(string entryId, StoreId storeId, Session session)
         {
-            return session.OutlookNamespace.GetItemFromID(entryId) ?? // Try with 1 parameter first (working on 2007)
-                   session.OutlookNamespace.GetItemFromID(entryId, storeId.ToString()); // Try with 2 parameters (working on 2010)
+            // An item the 1 parameter lookup does not find fails with a COM error, not null.
+            object item = null;
+            try
+            {
+                item = session.OutlookNamespace.GetItemFromID(entryId); // Try with 1 parameter first (working on 2007)
+            }
+            catch (COMException e)
+            {
+                if (MapiExceptionHandler.Handle(e))
+                {
+                    throw;
+                }
+            }
+
+            return item ?? session.OutlookNamespace.GetItemFromID(entryId, storeId.ToString()); // Try with 2 parameters (working on 2010)
         }
 
         #endregion
