@@ -129,7 +129,10 @@ namespace NetOffice.OutlookApi
         public object this[int index] => OutlookItem.Create(this, At(((FolderNode)Data).Items, index));
     }
 
-    /// <summary>Reads MAPI properties by schema URI; one that is not set fails with MAPI_E_NOT_FOUND, as in Outlook.</summary>
+    /// <summary>
+    /// Reads MAPI properties by schema URI; one that is not set fails with MAPI_E_NOT_FOUND, and one that
+    /// cannot be read with its error, as in Outlook.
+    /// </summary>
     public class PropertyAccessor : COMObject
     {
         internal PropertyAccessor(COMObject parentObject)
@@ -137,7 +140,11 @@ namespace NetOffice.OutlookApi
         {
         }
 
-        public object GetProperty(string schemaName) => Data.GetProperty(schemaName)
-            ?? throw new System.Runtime.InteropServices.COMException("The property \"" + schemaName + "\" is unknown or cannot be found.", unchecked((int)0x8004010F));
+        public object GetProperty(string schemaName)
+        {
+            var value = Data.GetProperty(schemaName)
+                ?? throw new System.Runtime.InteropServices.COMException("The property \"" + schemaName + "\" is unknown or cannot be found.", unchecked((int)0x8004010F));
+            return value is System.Runtime.InteropServices.COMException error ? throw error : value;
+        }
     }
 }

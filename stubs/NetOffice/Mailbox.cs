@@ -328,7 +328,8 @@ namespace NetOffice.OutlookApi.Model
 
         /// <summary>
         /// A property value, typed by its "type" attribute or by the type part of its tag
-        /// (000B bool, 0003 int, 0040 date, 0102 base64 binary, 101F strings, others text).
+        /// (000B bool, 0003 int, 0040 date, 0102 base64 binary, 101F strings, others text); type "error"
+        /// is a value that cannot be read, with its HRESULT in hex, which reading the property raises.
         /// </summary>
         private static object Value(XElement property, string name)
         {
@@ -353,6 +354,8 @@ namespace NetOffice.OutlookApi.Model
                 case "101F":
                 case "101E":
                     return property.Elements("v").Select(v => v.Value).ToArray();
+                case "ERROR":
+                    return new COMException("The property \"" + name + "\" cannot be read.", Convert.ToInt32(property.Value, 16));
                 default:
                     return property.Value;
             }

@@ -172,6 +172,14 @@ namespace NetOfficePlugin.Tests
         }
 
         [Fact]
+        public void ReportsAnUnreachableServerAsOffline()
+        {
+            UseMailbox(m_sample.Replace("<Subject>Quarterly report</Subject>", "<Subject>Quarterly report</Subject><property name=\"proptag/0x0C1A001F\" type=\"error\">800706BA</property>"));
+
+            Assert.IsType<OutlookOfflineException>(Extract(Uri(Report), "IPM.Note").Error);
+        }
+
+        [Fact]
         public void ChoosesTheBodyByOutputType()
         {
             Assert.Equal("<html><body ><p>Hi Ann,</p><p>the Q1 report is attached.</p><p>Bob</p></body></html>", Extract(Uri(Report), "IPM.Note", output: "text/html").Body);

@@ -10,16 +10,16 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
     static class MapiExceptionHandler
     {
         /// <summary>
-        /// Only the inner exception is checked. An RPC failure found there is rethrown as
-        /// OutlookOfflineException. Anything else, including null input or a null inner exception,
-        /// returns false.
+        /// The exception itself, when it is a COM exception, or else its inner exception is checked.
+        /// An RPC failure found there is rethrown as OutlookOfflineException. Anything else,
+        /// including null input, returns false.
         /// </summary>
         internal static bool Handle(Exception exception, string description = null, LoggingProperties properties = null)
         {
             const int RpcServerUnavailable = unchecked((int)0x800706BA);
             const int RpcCallFailed = unchecked((int)0x800706BE);
 
-            if (exception != null && exception.InnerException is COMException comException)
+            if (exception != null && (exception as COMException ?? exception.InnerException as COMException) is COMException comException)
             {
                 int code = comException.ErrorCode;
                 if (code == RpcServerUnavailable || code == RpcCallFailed)
