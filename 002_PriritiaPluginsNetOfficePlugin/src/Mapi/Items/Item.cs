@@ -416,12 +416,12 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     // The parent is something else, let's see what it is.
                     try
                     {
-                        // Extract it with the item factory
-                        using (var item = ItemFactory.GetItemFromNetOfficeItem(parentCOMObject, Session, StoreId))
-                        {
-                            ParentFolderCache = item.ParentFolder;
-                            return ParentFolderCache;
-                        }
+                        // Extract it with the item factory. The parent item is not disposed here, as that
+                        // would dispose the folder it returns; its COM object belongs to this item's
+                        // and is released with it, and the folder is disposed by Dispose.
+                        var item = ItemFactory.GetItemFromNetOfficeItem(parentCOMObject, Session, StoreId);
+                        ParentFolderCache = item.ParentFolder;
+                        return ParentFolderCache;
                     }
                     catch (NotSupportedException nse)
                     {

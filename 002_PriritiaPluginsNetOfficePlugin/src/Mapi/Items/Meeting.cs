@@ -246,9 +246,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         {
             get
             {
-                // True for any message class under IPM.Schedule.Meeting, for example requests and
-                // responses.
-                return OutlookDocumentContentType.IsPartOf(Item.MessageClass, "IPM.Schedule.Meeting");
+                // True for meeting requests only (IPM.Schedule.Meeting.Request and its sub-classes), not
+                // for responses or cancellations.
+                return OutlookDocumentContentType.IsPartOf(Item.MessageClass, "IPM.Schedule.Meeting.Request");
             }
         }
 
