@@ -250,6 +250,23 @@ namespace NetOfficePlugin.Tests
             }
         }
 
+        [Fact]
+        public void AFirstLogonThatFindsOutlookBusyIsOffline()
+        {
+            UseMailbox(m_sample.Replace("profile=\"Outlook\"", "profile=\"Outlook\" logonError=\"8001010A\""));
+
+            Assert.Throws<OutlookOfflineException>(() => Session.GetSession(Session.CreationOption.GetAvailableExistingOrCreate, null));
+        }
+
+        [Fact]
+        public void AFailedLogonFailsEachRequestForTheSession()
+        {
+            UseMailbox(m_sample.Replace("profile=\"Outlook\"", "profile=\"Outlook\" logonError=\"80040111\""));
+
+            for (int i = 0; i < 2; i++)
+                Assert.Throws<OutlookMapiException>(() => Session.GetSession(Session.CreationOption.GetAvailableExistingOrCreate, null));
+        }
+
         private static ElementDataFlags All => ElementDataFlags.PROVIDE_CONTENT | ElementDataFlags.PROVIDE_INFO | ElementDataFlags.PROVIDE_PROPERTIES;
 
         private static DocumentSourceMonitor Source(string id)
@@ -320,7 +337,7 @@ namespace NetOfficePlugin.Tests
             {
                 Session.GetSession(Session.CreationOption.CreateAlways, configuration).Dispose();
             }
-            catch (AggregateException)
+            catch (OutlookMapiException)
             {
             }
 

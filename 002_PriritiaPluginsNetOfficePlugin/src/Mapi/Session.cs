@@ -901,7 +901,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                 throw new Types.Exceptions.OutlookMapiException("Session instance is disposed.", null);
             }
 
-            if (m_initializationTask.IsCompleted)
+            // Only a logon that ran to completion returns here; a failed one is rethrown by the
+            // wait below.
+            if (m_initializationTask.Status == TaskStatus.RanToCompletion)
             {
                 return;
             }
@@ -913,13 +915,19 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                 // here.
                 m_initializationTask.Wait(m_cancellationToken.Token);
             }
-            catch (InvalidOperationException e)
+            catch (AggregateException e)
             {
                 if (MapiExceptionHandler.Handle(e))
                 {
                     throw;
                 }
                 throw new Types.Exceptions.OutlookMapiException("Initialization task error.", e);
+            }
+
+            // The logon waited for above may have met a busy server meanwhile.
+            if (m_retryDate < DateTime.MaxValue)
+            {
+                throw new Types.Exceptions.OutlookOfflineException("Outlook session: RPC server call retry later.", null);
             }
         }
 
