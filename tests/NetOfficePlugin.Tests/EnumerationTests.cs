@@ -267,6 +267,19 @@ namespace NetOfficePlugin.Tests
                 Assert.Throws<OutlookMapiException>(() => Session.GetSession(Session.CreationOption.GetAvailableExistingOrCreate, null));
         }
 
+        [Fact]
+        public void AReplacedSessionLeavesTheStoresOfItsSuccessor()
+        {
+            var replaced = Session.GetSession(Session.CreationOption.GetAvailableExistingOrCreate, null);
+            using (var current = Session.GetSession(Session.CreationOption.CreateAlways, null))
+            {
+                var store = current.GetDefaultStore();
+                replaced.Dispose();
+
+                Assert.False(store.IsDisposed);
+            }
+        }
+
         private static ElementDataFlags All => ElementDataFlags.PROVIDE_CONTENT | ElementDataFlags.PROVIDE_INFO | ElementDataFlags.PROVIDE_PROPERTIES;
 
         private static DocumentSourceMonitor Source(string id)

@@ -852,8 +852,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                 catch (Exception) { }
             }
 
-            // m_stores is static, so this clears the store list shared by all sessions.
-            if (m_stores != null)
+            // m_stores is static and shared by all sessions, so it is released only when it was
+            // built on this session's namespace, not on that of a session that replaced this one.
+            if (m_stores != null && m_stores.All(store => store.Session.m_outlookNamespace == m_outlookNamespace))
             {
                 try
                 {
