@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
@@ -280,6 +281,26 @@ namespace NetOfficePlugin.Tests
             }
         }
 
+        [Fact]
+        public void CollectedSourcesAndExtractorsLeaveTheSessionToTheThreadsUsingIt()
+        {
+            var extractors = new List<Plugin.ExtractorDescriptor>();
+            new OutlookPlugin().PushInto(extractors);
+            foreach (var create in new Func<object>[] { () => Source("OutlookMail"), () => extractors[0].Create() })
+            {
+                // Dropped undisposed while holding the last use of a session that has been replaced.
+                var outlook = NamespaceOfDropped(create, out var collected);
+                Session.GetSession(Session.CreationOption.CreateAlways, null).Dispose();
+
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+
+                // The finalizer thread releases none of Outlook's objects; the runtime releases them with their wrappers.
+                Assert.False(collected.IsAlive);
+                Assert.False(outlook.IsDisposed);
+            }
+        }
+
         private static ElementDataFlags All => ElementDataFlags.PROVIDE_CONTENT | ElementDataFlags.PROVIDE_INFO | ElementDataFlags.PROVIDE_PROPERTIES;
 
         private static DocumentSourceMonitor Source(string id)
@@ -357,6 +378,18 @@ namespace NetOfficePlugin.Tests
             var logon = (Task)typeof(Session).GetField("m_initializationTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Current());
             ((IAsyncResult)logon).AsyncWaitHandle.WaitOne();
             return logon.Exception?.InnerException.Message;
+        }
+
+        /// <summary>
+        /// Creates a source or an extractor, lets it take the shared session, and drops it; gives the session's namespace.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static NetOffice.OutlookApi.NameSpace NamespaceOfDropped(Func<object> create, out WeakReference collected)
+        {
+            var user = create();
+            collected = new WeakReference(user);
+            var session = (Session)user.GetType().GetProperty("Session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(user);
+            return session.OutlookNamespace;
         }
 
         private static Session SessionOf(DocumentSourceMonitor source)

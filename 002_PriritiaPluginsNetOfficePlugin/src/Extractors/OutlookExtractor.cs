@@ -44,10 +44,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
         /// </summary>
         ~OutlookExtractor()
         {
-            // The finalizer passes true, so the session is disposed from the finalizer thread too;
-            // Dispose never calls GC.SuppressFinalize, so this also runs after an explicit
-            // Dispose, where the null check makes it a no-op.
-            Dispose(true);
+            // The finalizer passes false: the session is shared and must not be disposed from the
+            // finalizer thread. An explicit Dispose suppresses this finalizer.
+            Dispose(false);
         }
 
         #endregion
@@ -154,6 +153,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
         public void Dispose()
         {
             Dispose(true);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -162,8 +162,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
         /// <param name="disposing">A boolean value to check if this object is being disposed.</param>
         protected virtual void Dispose(bool disposing)
         {
-            // Both the finalizer and Dispose pass true, so this returns early only when the
-            // session was never created or was already disposed.
+            // Only Dispose passes true; the finalizer, or a session never created or already
+            // disposed, returns early.
             if (!disposing || m_session == null)
             {
                 return;

@@ -56,9 +56,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
     /// </summary>
     ~OutlookSource()
     {
-      // The finalizer passes true, so the session is disposed even on the finalizer thread and not
-      // only when Dispose is called explicitly.
-      Dispose(true);
+      // The finalizer passes false, so the shared session is disposed only by an explicit Dispose,
+      // never on the finalizer thread.
+      Dispose(false);
     }
 
     #endregion
@@ -446,8 +446,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
       // therefore never receives a disposed session; the next access builds a new one.
       lock(m_sessionLock)
       {
-        // Dispose may run twice, from Dispose and from the finalizer, so a null session must be
-        // tolerated.
+        // No session is held before the first use or after a previous reset, so a null session
+        // must be tolerated.
         if (m_session != null)
           m_session.Dispose();
         m_session = null;
@@ -660,11 +660,14 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
       if (disposing)
       {
         // Dispose of the Session, since stopping monitoring may be performed from a thread we don't
-        // want the main thread too keep the MAPI session alive.
-        if (m_session != null)
+        // want the main thread too keep the MAPI session alive. The lock is the Session getter's.
+        lock (m_sessionLock)
         {
-          m_session.Dispose();
-          m_session = null;
+          if (m_session != null)
+          {
+            m_session.Dispose();
+            m_session = null;
+          }
         }
       }
 
