@@ -12,12 +12,14 @@ using Interop.GalvoviaShared;
 using Interop.IndexingPlugins;
 using Microsoft.Win32;
 using Priritia.Common.Definitions.SearchPlatform;
+using Priritia.Common.Definitions.Uri;
 using Priritia.Plugins.CommonPlugin;
 using Priritia.Plugins.CommonPlugin.Exceptions;
 using Priritia.Plugins.NetOfficePlugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
 using Priritia.Plugins.NetOfficePlugin.Sources;
 using Priritia.Plugins.NetOfficePlugin.Types.Exceptions;
+using Priritia.Plugins.NetOfficePlugin.Types.Uri;
 using SearchPlatformHost;
 using Xunit;
 
@@ -298,6 +300,18 @@ namespace NetOfficePlugin.Tests
                 // The finalizer thread releases none of Outlook's objects; the runtime releases them with their wrappers.
                 Assert.False(collected.IsAlive);
                 Assert.False(outlook.IsDisposed);
+            }
+        }
+
+        [Fact]
+        public void SubfoldersMayBeDisposedTwice()
+        {
+            using (var session = Session.GetSession(Session.CreationOption.GetAvailableExistingOrCreate, null))
+            using (var root = session.GetFolder((StoreUri)OutlookUri.Parse(SysUri.Wrap(Store))))
+            using (var folders = root.Folders)
+            {
+                Assert.Equal("Inbox", folders[1].Name);
+                folders.Dispose();
             }
         }
 

@@ -10,6 +10,7 @@ using Priritia.Plugins.CommonPlugin;
 using Priritia.Plugins.NetOfficePlugin;
 using Priritia.Plugins.NetOfficePlugin.Mapi;
 using Priritia.Plugins.NetOfficePlugin.Mapi.Managed;
+using Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers;
 using Priritia.Plugins.NetOfficePlugin.Sources;
 using SearchPlatformHost;
 using Xunit;
@@ -136,6 +137,18 @@ namespace NetOfficePlugin.Tests
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate int NativeOnNotify(IntPtr sink, uint cNotify, IntPtr lpNotifications);
+
+        [Fact]
+        public void NotifiersMayBeDisposedTwice()
+        {
+            m_source.StopMonitoring();
+            using (var notifiers = new Notifiers((OutlookSource)m_source, new OutlookConfiguration()))
+            {
+                Assert.True(notifiers.OpenMessageStore());
+                notifiers.RegisterEvents();
+                notifiers.Dispose();
+            }
+        }
 
         private static void Change(string line)
         {

@@ -106,6 +106,10 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 
 			lock (FolderDisposeLock)
 			{
+				// A second Dispose finds everything already released.
+				if (m_isDisposed)
+					return;
+
 				// Count and the indexer check these flags, so calls during or after disposal throw
 				// instead of touching released proxies.
 				m_isDisposing = true;

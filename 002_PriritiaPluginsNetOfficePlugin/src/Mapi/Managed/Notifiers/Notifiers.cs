@@ -96,7 +96,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers
 
         protected void Dispose(bool disposing)
         {
-            if (disposing)
+            // A second Dispose finds the session already released and does nothing.
+            if (disposing && Session != null)
             {
                 // Events must be unregistered before the session is disposed, because the
                 // unregister step reads Session.CurrentStore.
