@@ -368,7 +368,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
                 {
                     // The wrapper flag alone can say "alive" for a COM object that was already
                     // released. Reading StoreID forces a COM call, which throws in that case and
-                    // lands in the catch below.
+                    // lands in the catch below, which reports the store as disposed.
                     if (m_store.IsDisposed)
                         return true;
 
@@ -386,7 +386,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
                     {
                         throw;
                     }
-                    throw new OutlookMapiException(e).Describe(LoggingProperties);
+                    return true;
                 }
             }
         }
