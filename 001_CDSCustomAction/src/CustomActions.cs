@@ -71,7 +71,7 @@ namespace CDS.CustomAction
         private const string AppExecutableName = "Priritia.DesktopSearch.exe";
         private const string OutlookConnectorExecutableName = "DesktopSearchOutlookConnector.exe";
         private const string Cds3ExecutableName = "DesktopSearch.exe";
-        private const string Cds3ServiveName = "DesktopSearchService.exe";
+        private const string Cds3ServiceName = "DesktopSearchService.exe";
         private const string StartUpRegistryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
         private const string InternetExplorerRegistryKey = @"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
         private const int WaitTime = 1000;
@@ -253,7 +253,7 @@ namespace CDS.CustomAction
                 {
                     var installDir = GetCustomActionDataArguments(session)[0];
                     var configFile = Path.Combine(installDir, AppExecutableName + ".Config");
-                    var myString = new StringBuilder();
+                    var newConfigContent = new StringBuilder();
 
                     var lines = File.ReadAllLines(configFile, Encoding.ASCII);
                     foreach (var line in lines)
@@ -261,15 +261,15 @@ namespace CDS.CustomAction
                         if (line.Contains("%env{LOCALAPPDATA}"))
                         {
                             var newString = line.Replace("%env{LOCALAPPDATA}", "%env{USERPROFILE}\\Local Settings\\Application Data");
-                            myString.Append(newString + Environment.NewLine);
+                            newConfigContent.Append(newString + Environment.NewLine);
                         }
                         else
                         {
-                            myString.Append(line + Environment.NewLine);
+                            newConfigContent.Append(line + Environment.NewLine);
                         }
                     }
 
-                    File.WriteAllText(configFile, myString.ToString(), Encoding.ASCII);
+                    File.WriteAllText(configFile, newConfigContent.ToString(), Encoding.ASCII);
                 }
             }
             catch
@@ -351,10 +351,10 @@ namespace CDS.CustomAction
                 var userConfigPathCustomAction = GetCustomActionDataArguments(session);
 
                 var manufacturerName = userConfigPathCustomAction[0];
-                var appFoldName = userConfigPathCustomAction[1];
+                var appFolderName = userConfigPathCustomAction[1];
 
-                var configDirectory = Path.Combine(LocalAppDataDir, manufacturerName, appFoldName);
-                var commonAppDataDir = Path.Combine(CommonAppDataDir, manufacturerName, appFoldName);
+                var configDirectory = Path.Combine(LocalAppDataDir, manufacturerName, appFolderName);
+                var commonAppDataDir = Path.Combine(CommonAppDataDir, manufacturerName, appFolderName);
                 session.Log("Config folder : " + configDirectory);
 
                 if (Directory.Exists(configDirectory))
@@ -748,14 +748,14 @@ namespace CDS.CustomAction
                     return result;
                 }
 
-                var dllRegisterServerDelegate = (CustomActions.DllUnregisterServerDelegate)connectorLibrary.GetProcedure("DllUnregisterServer", typeof(CustomActions.DllUnregisterServerDelegate));
+                var dllUnregisterServerDelegate = (CustomActions.DllUnregisterServerDelegate)connectorLibrary.GetProcedure("DllUnregisterServer", typeof(CustomActions.DllUnregisterServerDelegate));
 
-                if (dllRegisterServerDelegate == null)
+                if (dllUnregisterServerDelegate == null)
                 {
                     return ActionResult.Failure;
                 }
 
-                int dllUnregisterServerRetValue = dllRegisterServerDelegate();
+                int dllUnregisterServerRetValue = dllUnregisterServerDelegate();
                 if (dllUnregisterServerRetValue < 0)
                 {
                     session.Log(string.Format("Warning: Function {0} (in {1}) failed with HRESULT=0x{2:X8}", "DllUnregisterServer", connectorPath, dllUnregisterServerRetValue));
@@ -781,17 +781,17 @@ namespace CDS.CustomAction
                     return result;
                 }
 
-                var dllRegisterServerDelegate = (CustomActions.CurrentUserUnregisterDelegate)connectorLibrary.GetProcedure("CurrentUserUnregister", typeof(CustomActions.CurrentUserUnregisterDelegate));
+                var currentUserUnregisterDelegate = (CustomActions.CurrentUserUnregisterDelegate)connectorLibrary.GetProcedure("CurrentUserUnregister", typeof(CustomActions.CurrentUserUnregisterDelegate));
 
-                if (dllRegisterServerDelegate == null)
+                if (currentUserUnregisterDelegate == null)
                 {
                     return ActionResult.Failure;
                 }
 
-                int dllUnregisterServerRetValue = dllRegisterServerDelegate();
-                if (dllUnregisterServerRetValue < 0)
+                int currentUserUnregisterRetValue = currentUserUnregisterDelegate();
+                if (currentUserUnregisterRetValue < 0)
                 {
-                    session.Log(string.Format("Warning: Function {0} (in {1}) failed with HRESULT=0x{2:X8}", "CurrentUserUnregister", connectorPath, dllUnregisterServerRetValue));
+                    session.Log(string.Format("Warning: Function {0} (in {1}) failed with HRESULT=0x{2:X8}", "CurrentUserUnregister", connectorPath, currentUserUnregisterRetValue));
                 }
             }
 
@@ -1214,23 +1214,23 @@ namespace CDS.CustomAction
         /// Gets the running instance of a process.
         /// </summary>
         /// <param name="installLocation">Install location of the process.</param>
-        /// <param name="processType">Type of the process.</param>
+        /// <param name="processGroup">The process group.</param>
         /// <returns>
         /// The process.
         /// </returns>
-        private static IEnumerable<Process> GetProcessList(string installLocation, ProcessGroup processType)
+        private static IEnumerable<Process> GetProcessList(string installLocation, ProcessGroup processGroup)
         {
-            var fileNamesToFind = GetFileNames(installLocation, processType);
+            var fileNamesToFind = GetFileNames(installLocation, processGroup);
             return GetExecutingProcessList(fileNamesToFind);
         }
 
         /// <summary>
-        /// Gets the file names corresponding to the module name.
+        /// Gets the file names corresponding to the process group.
         /// </summary>
         /// <param name="installLocation">The install location.</param>
-        /// <param name="moduleName">Name of the module type.</param>
+        /// <param name="processGroup">The process group.</param>
         /// <returns>List of file names.</returns>
-        private static IList<string> GetFileNames(string installLocation, ProcessGroup moduleName)
+        private static IList<string> GetFileNames(string installLocation, ProcessGroup processGroup)
         {
             var fileNamesToFind = new List<string>();
 
@@ -1240,7 +1240,7 @@ namespace CDS.CustomAction
 
             foreach (var fileName in fileNames)
             {
-                switch (moduleName)
+                switch (processGroup)
                 {
                     case ProcessGroup.DesktopSearch4AndUp:
                         if (string.Equals(fileName, AppExecutableName, StringComparison.CurrentCultureIgnoreCase))
@@ -1262,7 +1262,7 @@ namespace CDS.CustomAction
                             fileNamesToFind.Add(FormatCompleteProcessPath(installLocation, fileName));
                         }
 
-                        if (string.Equals(fileName, Cds3ServiveName, StringComparison.CurrentCultureIgnoreCase))
+                        if (string.Equals(fileName, Cds3ServiceName, StringComparison.CurrentCultureIgnoreCase))
                         {
                             fileNamesToFind.Add(FormatCompleteProcessPath(installLocation, fileName));
                         }
