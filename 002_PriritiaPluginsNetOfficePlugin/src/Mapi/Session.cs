@@ -13,7 +13,6 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
     using NetOffice.OutlookApi;
     using Colib = Priritia.Common.Library;
     using Common = Priritia.Plugins.CommonPlugin;
-    using MappiMan = Priritia.Plugins.NetOfficePlugin.Mapi.Managed;
     using Types = Priritia.Plugins.NetOfficePlugin.Types;
 
     #region Public class
@@ -204,7 +203,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                     new Action( 
                                 delegate
                                 {
-                                    m_sourceNotifier = new MappiMan.Notifiers.Notifiers(callback, configuration, "");
+                                    m_sourceNotifier = new Managed.Notifiers.Notifiers(callback, configuration, "");
 
                                     m_sourceNotifier.OpenMessageStore();
                                     m_sourceNotifier.RegisterEvents();
@@ -345,7 +344,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
         private static readonly object SessionCreationLock = new object();
         private static readonly object StoresCreationLock = new object();
         private static readonly object MonitoringSourceLock = new object();
-        private static MappiMan.Notifiers.Notifiers m_sourceNotifier;
+        private static Managed.Notifiers.Notifiers m_sourceNotifier;
         private static Sources.Stores m_stores;
         private static Session m_currentSession;
         private static System.Threading.Timer m_currentSessionLateDisposerTimer;

@@ -975,7 +975,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         return;
 
       // Send NEW_SOURCE message to see if the client wants to enum the folder and its subitems
-      ElementDataFlags ret = sourceEnumCallback.OnSourceFound(store.SouceName);
+      ElementDataFlags ret = sourceEnumCallback.OnSourceFound(store.SourceName);
       // The client's reply decides whether properties are wanted. Without PROVIDE_PROPERTIES the
       // store is announced but no data is sent.
       if (!ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
@@ -985,13 +985,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
       var folderProperties = ProvideStoreProperties(store);
 
       // Send SOURCE_DATA message to provide the folder properties
-      sourceEnumCallback.ProvideSourceData(store.SouceName, folderProperties);
+      sourceEnumCallback.ProvideSourceData(store.SourceName, folderProperties);
     }
 
     private void ProcessFolder(Folder folder, DocumentSourceEnumCallback sourceEnumCallback)
     {
       // Send NEW_SOURCE message to see if the client wants to enum the folder and its subitems
-      ElementDataFlags ret = sourceEnumCallback.OnSourceFound(folder.SouceName);
+      ElementDataFlags ret = sourceEnumCallback.OnSourceFound(folder.SourceName);
       // Properties are built only on request, because reading them costs MAPI calls.
       if (!ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
         return;
@@ -1000,7 +1000,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
       var folderProperties = ProvideFolderProperties(folder);
 
       // Send SOURCE_DATA message to provide the folder properties
-      sourceEnumCallback.ProvideSourceData(folder.SouceName, folderProperties);
+      sourceEnumCallback.ProvideSourceData(folder.SourceName, folderProperties);
     }
   }
 }

@@ -215,10 +215,10 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         }
 
         /// <summary>
-        /// Gets the occurence item of the recurring item at the given time.
+        /// Gets the occurrence item of the recurring item at the given time.
         /// </summary>
-        /// <param name="startDate">Occurence date.</param>
-        public override Item GetOccurenceAt(DateTime startDate)
+        /// <param name="startDate">Occurrence date.</param>
+        public override Item GetOccurrenceAt(DateTime startDate)
         {
             try
             {

@@ -340,7 +340,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             throw new NotSupportedException().Describe(LoggingProperties, false);
         }
 
-        public virtual Item GetOccurenceAt(DateTime startDate)
+        public virtual Item GetOccurrenceAt(DateTime startDate)
         {
             throw new NotSupportedException().Describe(LoggingProperties, false);
         }

@@ -7,6 +7,6 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed
         /// </summary>
         public NotificationHeader NotificationHeader;
 
-        private ObjectNotification union_maybe_objectNotification;
+        private ObjectNotification m_objectNotification;
     }
 }

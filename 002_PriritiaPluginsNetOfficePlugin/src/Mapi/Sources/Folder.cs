@@ -534,7 +534,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 		/// <summary>
 		/// Gets current folder's entry id
 		/// </summary>
-		public ISubSourceId SouceName => EntryId;
+		public ISubSourceId SourceName => EntryId;
 
 		/// <summary>
 		/// Gets current MAPI object

@@ -18,9 +18,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
         }
 
         /// <summary>
-        /// Get the SouceName
+        /// Get the SourceName
         /// </summary>
-        ISubSourceId SouceName
+        ISubSourceId SourceName
         {
             // Read-only identifier of this sub source.
             get;

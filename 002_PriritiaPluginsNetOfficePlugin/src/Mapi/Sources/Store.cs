@@ -353,7 +353,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
             }
         }
 
-        public ISubSourceId SouceName
+        public ISubSourceId SourceName
         {
             get { return StoreId; }
         }
