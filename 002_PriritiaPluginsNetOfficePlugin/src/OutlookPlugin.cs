@@ -408,8 +408,8 @@ Path: {0}
                 pathRegkey = Path.Combine(Outlook2010AndLessProfilesPathRegkey, ProfilesRegkey);
             }
 
-            string[] nbProfiles = currentUser.GetSubKeyNames(pathRegkey, false);
-            return nbProfiles.Length > 0;
+            string[] profileNames = currentUser.GetSubKeyNames(pathRegkey, false);
+            return profileNames.Length > 0;
         }
 
         #endregion

@@ -981,11 +981,11 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
       if (!ret.HasFlag(ElementDataFlags.PROVIDE_PROPERTIES))
         return;
 
-      // Fill the folder properties
-      var folderProperties = ProvideStoreProperties(store);
+      // Fill the store properties
+      var storeProperties = ProvideStoreProperties(store);
 
-      // Send SOURCE_DATA message to provide the folder properties
-      sourceEnumCallback.ProvideSourceData(store.SourceName, folderProperties);
+      // Send SOURCE_DATA message to provide the store properties
+      sourceEnumCallback.ProvideSourceData(store.SourceName, storeProperties);
     }
 
     private void ProcessFolder(Folder folder, DocumentSourceEnumCallback sourceEnumCallback)

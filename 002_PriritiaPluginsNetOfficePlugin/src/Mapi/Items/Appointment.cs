@@ -227,7 +227,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 var recurrencePattern = Item.GetRecurrencePattern();
                 // Hour offset added to startDate for each attempt. It grows after every call,
                 // including calls that fail.
-                int t = 0;
+                int hourOffset = 0;
                 AppointmentItem specificAppointment = null;
                 try
                 {
@@ -236,9 +236,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 try
                 {
                     // GetOccurrence only matches an occurrence at that exact time, so the search
-                    // steps forward one hour at a time. With t from 0 to 11 it tries startDate,
+                    // steps forward one hour at a time. With hourOffset from 0 to 11 it tries startDate,
                     // startDate+1h, up to startDate+11h, which is at most 12 attempts.
-                    specificAppointment = recurrencePattern.GetOccurrence(startDate.AddHours(t++));
+                    specificAppointment = recurrencePattern.GetOccurrence(startDate.AddHours(hourOffset++));
                     // The occurrence is detached from the pattern so that disposing the pattern in
                     // the finally block does not also release the occurrence that is returned.
                     recurrencePattern.RemoveChildObject(specificAppointment);
@@ -259,7 +259,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     throw;
                     }
                 }
-                }while (specificAppointment == null && t < 12);
+                }while (specificAppointment == null && hourOffset < 12);
                 }
                 finally
                 {
@@ -461,7 +461,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 
             #endregion Envelope.IEnvelopeWrapper properties
 
-            #region Period.ISourceItemPeriodWrapper properties
+            #region Period.IPeriodWrapper properties
 
             public DateTime ReminderTime
             {
@@ -539,7 +539,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             #endregion Period.IPeriodWrapper properties
 
 
-            #region Calendar.IAppointmentItemWrapper properties
+            #region Calendar.ICalendarWrapper properties
 
             OlBusyStatus Calendar.ICalendarWrapper.BusyStatus
             {
@@ -605,7 +605,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 }
             }
 
-            #endregion Calendar.IAppointmentItemWrapper properties
+            #endregion Calendar.ICalendarWrapper properties
 
             #region Item.IItemWrapper properties
 

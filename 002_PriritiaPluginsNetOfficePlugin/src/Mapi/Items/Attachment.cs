@@ -692,7 +692,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // Any failure to read the method leaves -1. That value matches no case below, so
                 // it ends in the invalid-type exception rather than a guess.
-                long contentType;
+                long attachMethod;
                 
                 NetOffice.OutlookApi.PropertyAccessor pa = null;
 
@@ -702,7 +702,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 					const string PR_ATTACH_METHOD = @"http://schemas.microsoft.com/mapi/proptag/0x37050003";
                     object o = pa.GetProperty(PR_ATTACH_METHOD);
 
-					contentType = (null != o ? Convert.ToInt64 (o) : -1);
+					attachMethod = (null != o ? Convert.ToInt64 (o) : -1);
 				}
                 catch (COMException err)
                 {
@@ -710,7 +710,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     {
 						throw;
 					}
-					contentType = -1;
+					attachMethod = -1;
 				}
                 finally
                 {
@@ -720,7 +720,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				// PR_ATTACH_METHOD mapping: 0 gives Other, 1 gives StreamByValue, 2, 3 and 4 (all
 				// by-reference kinds) give StreamByRef, 5 gives MapiItem, 6 gives Ole. Any other
 				// value throws.
-				switch (contentType)
+				switch (attachMethod)
                 {
 					case NO_ATTACHMENT:
 						return SubDocContentType.Other;
@@ -740,7 +740,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 						return SubDocContentType.MapiItem;
 
 					default:
-						throw new OutlookMapiException("Invalid attachment content type.").Describe(LoggingProperties, false).Describe("ContentType", contentType, true);
+						throw new OutlookMapiException("Invalid attachment content type.").Describe(LoggingProperties, false).Describe("ContentType", attachMethod, true);
 				}
             }
 		}

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using NetOffice;
-using OlAttachment = NetOffice.OutlookApi;
+using OutlookApi = NetOffice.OutlookApi;
 
 namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items {
     /// <summary>
@@ -24,7 +24,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items {
         /// In COM, collections nearly always start at index 1 and not 0.
         /// Therefore we can't use a simple array when the index passed is a number.
         /// </remarks>
-        private readonly OlAttachment.Attachments m_mapiAttachments;
+        private readonly OutlookApi.Attachments m_mapiAttachments;
         private readonly Item m_parentItem; // Used to release it after processing
         private Attachment[] m_attachments;
 
@@ -42,7 +42,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items {
         ///   Attachments object returned naturally by Outlook Mapi functions.
         ///    <remarks>Mapi Attachments object need to be disposed of by the caller function</remarks>
         /// </param>
-        public Attachments( OlAttachment.Attachments mapiAttachments, Item parentItem ) {
+        public Attachments( OutlookApi.Attachments mapiAttachments, Item parentItem ) {
             // A null collection takes the same empty path as the parameterless constructor, and
             // parentItem is not kept.
             if ( mapiAttachments == null ) return;

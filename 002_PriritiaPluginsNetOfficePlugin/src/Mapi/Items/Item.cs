@@ -968,14 +968,14 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 // Add the folder display path.
                 MAPIFolder folder = null;
                 NetOffice.OutlookApi.Store store = null;
-                NetOffice.COMObject obj = null;
+                NetOffice.COMObject parent = null;
                 try
                 {
                     // Parent is read once and tested as both a folder and a store. Only the
                     // matching block below adds anything.
-                    obj = ItemWrapper.Parent as NetOffice.COMObject;
-                    folder = obj as MAPIFolder;
-                    store = obj as NetOffice.OutlookApi.Store;
+                    parent = ItemWrapper.Parent as NetOffice.COMObject;
+                    folder = parent as MAPIFolder;
+                    store = parent as NetOffice.OutlookApi.Store;
                 }
                 catch (COMException)
                 {
@@ -1039,9 +1039,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 {
                     // The parent COM object fetched here is released even if adding the folder or
                     // store details fails.
-                    if (obj != null)
+                    if (parent != null)
                     {
-                        obj.Dispose();
+                        parent.Dispose();
                     }
                 }
 
@@ -1250,8 +1250,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         {
             // Only attachment IDs are handled. Any other SubDocumentId type raises an
             // OutlookMapiException naming that type.
-            var subDocument = subDocumentId as AttachmentId;
-            if (subDocument == null)
+            var attachmentId = subDocumentId as AttachmentId;
+            if (attachmentId == null)
             {
                 throw new OutlookMapiException("Unhandled SubDocumentId type.")
                     .Describe("SubDocumentId type", subDocumentId.GetType().FullName, true);
@@ -1259,7 +1259,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 
             // The attachment is opened only to read its content formats and is disposed before
             // returning.
-            using (var attachment = GetAttachment(subDocument))
+            using (var attachment = GetAttachment(attachmentId))
             {
                 return attachment.ContentFormats;
             }

@@ -378,7 +378,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 
         public override void PushInto(PropertyList outputProperties, bool extractionElseSource)
         {
-            var exceptionThrown = false;
+            var noAppointment = false;
             try
             {
                 // Requests index envelope fields plus the appointment's period and calendar. Other
@@ -397,7 +397,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     {
                         // No appointment was found, so sender and recipients are added below to
                         // keep the item searchable.
-                        exceptionThrown = true;
+                        noAppointment = true;
                     }
                 }
                 else if (AssociatedAppointment != null)
@@ -407,12 +407,12 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 else
                 {
                     base.PushInto(outputProperties, extractionElseSource);
-                    exceptionThrown = true;
+                    noAppointment = true;
                 }
 
                 // Sender and recipient names are added only when no appointment details were
                 // available.
-                if (exceptionThrown)
+                if (noAppointment)
                 {
                     outputProperties.SafeAddProperty("from", () => From, () => LoggingProperties);
                     outputProperties.SafeAddProperty("to", () => To, () => LoggingProperties);

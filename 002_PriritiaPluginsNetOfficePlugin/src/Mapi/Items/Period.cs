@@ -359,7 +359,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         /// </summary>
         public interface IPeriodWrapper : Item.IItemWrapper, IDisposable
         {
-            #region ISourceItemPeriodWrapper properties
+            #region IPeriodWrapper properties
 
             /// <summary>
             /// Gets the reminder time of the item.
@@ -430,7 +430,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 get;
             }
-            #endregion ISourceItemPeriodWrapper properties
+            #endregion IPeriodWrapper properties
         }
         #endregion Item wrapper interface
     }

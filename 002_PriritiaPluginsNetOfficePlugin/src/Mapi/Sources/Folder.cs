@@ -128,13 +128,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 
 						// ids was built child first, so after Reverse the nearest-to-root folder
 						// comes first; for a folder C under B under root R, ids becomes [B, C].
-						var folderTemp = new FolderUri(
+						var folderUri = new FolderUri(
 							new StoreId(folder.StoreID),
 							ids.ToArray());
 
 						parents.ForEach(p => p?.Dispose());
 
-						return folderTemp;
+						return folderUri;
 					}
 				}
 
@@ -561,8 +561,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 					accessor = MapiFolder.PropertyAccessor;
 					// Returns false when the property is absent (null); a COM error that Handle
 					// does not rethrow is also reported as not hidden.
-					object sharingTypeProperty = accessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x10F4000B");
-					return sharingTypeProperty != null && ((bool)sharingTypeProperty);
+					object hiddenProperty = accessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x10F4000B");
+					return hiddenProperty != null && ((bool)hiddenProperty);
 				}
 				catch (COMException ex)
 				{

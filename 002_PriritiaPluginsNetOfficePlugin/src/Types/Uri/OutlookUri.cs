@@ -117,21 +117,21 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
                 // backslashes included, belongs to it.
                 if (remains.StartsWith(MapiMessageIdPrefix))
                 {
-                    string storeAndItemIds = remains.Substring(MapiMessageIdPrefix.Length);
+                    string itemAndSubDocumentIds = remains.Substring(MapiMessageIdPrefix.Length);
                     remains = string.Empty;
-                    int subDocumentIdStart = storeAndItemIds.IndexOf("|",
+                    int subDocumentIdStart = itemAndSubDocumentIds.IndexOf("|",
                                                                      StringComparison.Ordinal);
                     // The check is "> 0", so a "|" right after "M" does not split; the whole text
                     // becomes the item id.
                     if (subDocumentIdStart > 0)
                     {
-                        itemId = new ItemId(storeAndItemIds.Substring(0, subDocumentIdStart));
+                        itemId = new ItemId(itemAndSubDocumentIds.Substring(0, subDocumentIdStart));
 
-                        subDocumentId = SubDocumentId.Wrap(storeAndItemIds.Substring(subDocumentIdStart + 1));
+                        subDocumentId = SubDocumentId.Wrap(itemAndSubDocumentIds.Substring(subDocumentIdStart + 1));
                     }
                     else
                     {
-                        itemId = new ItemId(storeAndItemIds);
+                        itemId = new ItemId(itemAndSubDocumentIds);
                     }
                 }
                 else

@@ -166,9 +166,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Store
                 case NotificationEventType.FnevObjectDeleted:
                     if (notification.ParentIdBytesCount > 0)
                     {
-                        var args2 = new OnFolderDeletedArgs(StoreId, notification, false);
-                        Log.DebugFormat("fnevObjectDeleted FolderUri: {0}", args2.FolderUri);
-                        m_parent.OnFolderDeleted(args2);
+                        var deletedArgs = new OnFolderDeletedArgs(StoreId, notification, false);
+                        Log.DebugFormat("fnevObjectDeleted FolderUri: {0}", deletedArgs.FolderUri);
+                        m_parent.OnFolderDeleted(deletedArgs);
                     }
 
                     break;
@@ -179,13 +179,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Store
                     if (notification.OldParentIdBytesCount > 0)
                     {
                         // The last argument is true only on this move path.
-                        var argsMove_2 = new OnFolderDeletedArgs(StoreId, notification, true);
-                        Log.DebugFormat("FnevObjectMoved Deleted FolderUri: {0}", argsMove_2.FolderUri);
-                        m_parent.OnFolderDeleted(argsMove_2);
+                        var movedFromArgs = new OnFolderDeletedArgs(StoreId, notification, true);
+                        Log.DebugFormat("FnevObjectMoved Deleted FolderUri: {0}", movedFromArgs.FolderUri);
+                        m_parent.OnFolderDeleted(movedFromArgs);
 
-                        var argsMoveInv = new OnFolderModifiedArgs(StoreId, notification, false);
-                        Log.DebugFormat("FnevObjectMoved Added FolderUri: {0}", argsMoveInv.FolderUri);
-                        m_parent.OnFolderModified(argsMoveInv);
+                        var movedToArgs = new OnFolderModifiedArgs(StoreId, notification, false);
+                        Log.DebugFormat("FnevObjectMoved Added FolderUri: {0}", movedToArgs.FolderUri);
+                        m_parent.OnFolderModified(movedToArgs);
                     }
 
                     break;
@@ -230,13 +230,13 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Store
                     if (notification.OldParentIdBytesCount > 0)
                     {
                         // The last argument is true only on this move path.
-                        var argsMove_2 = new OnMessageDeletedEventArgs(StoreId, notification, true);
-                        Log.DebugFormat("FnevObjectMoved Deleted ItemUri: {0}", argsMove_2.ItemUri);
-                        m_parent.OnMessageDeleted(argsMove_2);
+                        var movedFromArgs = new OnMessageDeletedEventArgs(StoreId, notification, true);
+                        Log.DebugFormat("FnevObjectMoved Deleted ItemUri: {0}", movedFromArgs.ItemUri);
+                        m_parent.OnMessageDeleted(movedFromArgs);
 
-                        var argsMoveInv = new OnMessageModifiedArgs(StoreId, notification);
-                        Log.DebugFormat("FnevObjectMoved Added ItemUri: {0}", argsMoveInv.ItemUri);
-                        m_parent.OnMessageModified(argsMoveInv);
+                        var movedToArgs = new OnMessageModifiedArgs(StoreId, notification);
+                        Log.DebugFormat("FnevObjectMoved Added ItemUri: {0}", movedToArgs.ItemUri);
+                        m_parent.OnMessageModified(movedToArgs);
                     }
 
                     break;

@@ -116,8 +116,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Table
                 // Adding ptrSize reaches the value count on both platforms. On 32-bit it is 4+4 =
                 // offset 8. On 64-bit the rows are aligned to 8, so the count sits at 8+4 = 12,
                 // which is also 4+8.
-                var lpPropertyValues = lpSRow + ptrSize;
-                var propertyValueCount = (uint) Marshal.ReadInt32(lpPropertyValues);
+                var lpPropertyValueCount = lpSRow + ptrSize;
+                var propertyValueCount = (uint) Marshal.ReadInt32(lpPropertyValueCount);
                 // The values pointer follows the count. That is offset 12 on 32-bit and offset 16
                 // on 64-bit.
                 var lpProperties = Marshal.ReadIntPtr(lpSRow + ptrSize + intSize);
@@ -192,8 +192,8 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Table
                     // The table-specific data follows the common header, so it is read at the
                     // header's size.
                     var pNotification = notifications + Marshal.SizeOf(typeof(NotificationHeader));
-                    var objNot = (TableNotification) TryMarshalPtrToStructure(pNotification, typeof(TableNotification));
-                    InternalOnNotifyCallback(eventType, objNot);
+                    var tableNotification = (TableNotification) TryMarshalPtrToStructure(pNotification, typeof(TableNotification));
+                    InternalOnNotifyCallback(eventType, tableNotification);
                 }
 
                 // Every entry is stepped over by the full Notification size, whatever its type.

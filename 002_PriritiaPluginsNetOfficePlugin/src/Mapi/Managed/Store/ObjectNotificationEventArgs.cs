@@ -39,7 +39,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Store
     /// </summary>
     public class OnMessageModifiedArgs
     {
-        public OnMessageModifiedArgs(EntryId storeId, ObjectNotification notification)
+        public OnMessageModifiedArgs(EntryId storeEntryId, ObjectNotification notification)
         {
             var entryId = new SBinary { Cb = notification.EntryIdBytesCount, Lpb = notification.EntryId };
             var parentId = new SBinary { Cb = notification.ParentIdBytesCount, Lpb = notification.ParentId };
@@ -47,11 +47,10 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Store
             var mapiEntryId = entryId.Cb > 0 ? new EntryId(entryId.AsBytes) : null;
             var mapiParentId = parentId.Cb > 0 ? new EntryId(parentId.AsBytes) : null;
 
-            var mapiStoreId = new StoreId(storeId.ToString());
+            var storeId = new StoreId(storeEntryId.ToString());
             var folderId = mapiParentId != null ? new FolderId(mapiParentId.ToString()) : null;
             var itemId = mapiEntryId != null ? new ItemId(mapiEntryId.ToString()) : null;
-            var itemUri = new ItemUri(mapiStoreId, folderId, itemId, null);
-            ItemUri = itemUri;
+            ItemUri = new ItemUri(storeId, folderId, itemId, null);
         }
 
         public ItemUri ItemUri { get; }
