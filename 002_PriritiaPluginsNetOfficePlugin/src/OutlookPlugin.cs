@@ -332,7 +332,7 @@ Registry: {0}", regkeyPath);
             // For 2013 and later, DefaultProfile may sit on the version key or on its Profiles
             // subkey; the subkey is tried only when the first read gives nothing.
             if (profileName == null &&
-                (int)GetOutlookVersion() >= (int)Version.Version2013)
+                GetOutlookVersion() >= Version.Version2013)
             {
                 baseProfileRegkey = Path.Combine(baseProfileRegkey, ProfilesRegkey);
                 profileName = registryManager.ReadString(baseProfileRegkey, DefaultProfileValue, null);

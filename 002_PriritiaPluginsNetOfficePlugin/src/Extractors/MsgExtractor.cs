@@ -351,7 +351,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Extractors
                 {
                     // Copy attachment's contents in a temporary file using Mapi.
 
-                    using (Item parentItem = Session.GetItem((ItemUri)attachmentUri))
+                    using (Item parentItem = Session.GetItem(attachmentUri))
                     {
                         // If the parent item is missing, the code falls through to FetchItem with
                         // the same attachment URI.

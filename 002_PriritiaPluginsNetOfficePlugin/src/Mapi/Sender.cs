@@ -282,7 +282,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
             {
                 // This is built afresh on every read. COM failures while gathering folder or store
                 // details are ignored, and the properties simply lack that part.
-                var properties = new LoggingProperties(); ;
+                var properties = new LoggingProperties();
 
                 // parent folder
                 Folder folder = null;

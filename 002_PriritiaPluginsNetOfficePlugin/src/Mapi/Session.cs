@@ -243,7 +243,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
             if (!OutlookPlugin.IsAvailable())
             {
                 // Fails with E_FAIL when the plugin reports NetOffice MAPI unavailable.
-                throw new COMException( "NetOffice MAPI is not available.", (int) Types.Constants.E_FAIL );
+                throw new COMException( "NetOffice MAPI is not available.", Types.Constants.E_FAIL );
             }
 
             lock (SessionCreationLock)
@@ -358,7 +358,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
         {
             if (!OutlookPlugin.IsAvailable())
             {
-                throw new COMException("NetOffice MAPI is not available.", (int) Types.Constants.E_FAIL);
+                throw new COMException("NetOffice MAPI is not available.", Types.Constants.E_FAIL);
             }
 
             WaitTillInitiation();
@@ -530,13 +530,12 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                 Mapi.Sources.Store store = GetStoreFromId( storeUri.StoreId );
                 if (store == null)
                 {
-                    throw new Types.Exceptions.OutlookMapiException( (Exception) null ).Describe( 
+                    throw new Types.Exceptions.OutlookMapiException().Describe( 
                         "Store could not be null.", 
                         "StoreUri", storeUri
                         );
                 }
-                var result = new Mapi.Sources.Folder( store.GetRootFolder(), this, store.StoreId );
-                return result;
+                return new Mapi.Sources.Folder( store.GetRootFolder(), this, store.StoreId );
             }
             catch (COMException e)
             {
@@ -590,7 +589,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi
                 Mapi.Sources.Store store = GetStoreFromId( storeUri.StoreId );
                 if (store == null)
                 {
-                    throw new Types.Exceptions.OutlookMapiException( (Exception) null ).Describe(
+                    throw new Types.Exceptions.OutlookMapiException().Describe(
                         "Store could not be null.",
                         "StoreUri", storeUri
                         );

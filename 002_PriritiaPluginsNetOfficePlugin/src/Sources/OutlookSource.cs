@@ -757,9 +757,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         if (folder == null)
           return null;
 
-        FolderUri folderUri = folder.FolderUri;
-        ItemUri retUri = folderUri.Join(itemUri.ItemId);
-        return retUri;
+        return folder.FolderUri.Join(itemUri.ItemId);
       }
     }
 
@@ -770,9 +768,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
         if (folder == null)
           return null;
 
-        FolderUri retFolderUri = folder.FolderUri;
-        FolderUri retUri = retFolderUri.Join(folderUri.FolderId);
-        return retUri;
+        return folder.FolderUri.Join(folderUri.FolderId);
       }
     }
 
@@ -780,8 +776,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
     {
       try
       {
-        Folder folder = Session.GetFolderAtExactSameLocation(storeUri);
-        return folder;
+        return Session.GetFolderAtExactSameLocation(storeUri);
       }
       catch (OutlookException)
       {
@@ -793,8 +788,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
     {
       try
       {
-        Folder folder = Session.GetFolder(uri);
-        return folder;
+        return Session.GetFolder(uri);
       }
       catch (OutlookException)
       {
@@ -806,8 +800,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
     {
       try
       {
-        Folder folder = Session.GetNearestParentFolder(uri);
-        return folder;
+        return Session.GetNearestParentFolder(uri);
       }
       catch (OutlookException)
       {
@@ -817,8 +810,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
 
     private Item GetItem(ItemUri uri)
     {
-      Item item = Session.GetItem(uri);
-      return item;
+      return Session.GetItem(uri);
     }
 
     private void CheckIsAvailable()
@@ -938,7 +930,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Sources
               continue;
             }
 
-            using (Item item = Plugins.NetOfficePlugin.Mapi.Items.ItemFactory.GetItemFromNetOfficeItem(outlookItem, Session, id))
+            using (Item item = ItemFactory.GetItemFromNetOfficeItem(outlookItem, Session, id))
             {
               sourceEnumCallback.CheckStatus();
 

@@ -190,7 +190,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // The MAPI URI is the only format an occurrence can supply; any other request
                 // throws.
-                throw new OutlookMapiException((Exception) null).Describe("Could not provide this format for an AppointmentOccurrence.", "RequestedFormat", requestedFormat);
+                throw new OutlookMapiException().Describe("Could not provide this format for an AppointmentOccurrence.", "RequestedFormat", requestedFormat);
             }
         }
 
@@ -221,8 +221,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // Attachments are read from the master item, using the index held in the
                 // attachment id.
-                OutlookApi.Attachment attachment = m_appointmentMaster.Item.Attachments[attachmentId.Index];
-                return attachment;
+                return m_appointmentMaster.Item.Attachments[attachmentId.Index];
             }
             catch (COMException e)
             {

@@ -285,7 +285,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 if (DocumentContentFormat.Stream.Equals(requestedFormat))
                 {
-                    return ComStream.Wrap(this.ContentStream()); ;
+                    return ComStream.Wrap(this.ContentStream());
                 }
 
                 throw new OutlookInvalidTypeException("Unsupported content format.").Describe("Format", requestedFormat, true).Describe(LoggingProperties, false);

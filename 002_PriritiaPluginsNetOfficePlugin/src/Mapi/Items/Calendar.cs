@@ -190,10 +190,10 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                 {
                     pa = CalendarWrapper.PropertyAccessor;
                     object ob = pa.GetProperty(AppointmentSchemaId + "82140003");
-                    // A missing value maps to label 0; the value is cast straight to int, so a
+                    // A missing value maps to MeetingLabel.None; the value is cast straight to int, so a
                     // non-integer property would throw an InvalidCastException rather than a
                     // COMException.
-                    return (MeetingLabel)(ob != null ? (int)ob : 0);
+                    return ob != null ? (MeetingLabel)(int)ob : MeetingLabel.None;
                 }
                 catch (COMException e)
                 {

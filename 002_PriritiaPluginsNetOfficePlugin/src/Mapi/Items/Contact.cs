@@ -16,8 +16,6 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 
     using NetOffice.OutlookApi;
 
-    using Outlook = NetOffice.OutlookApi;
-
     /// <summary>
     /// Outlook contact source item
     /// </summary>
@@ -836,8 +834,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // The attachment is looked up by the index stored in the id, so the id stays valid
                 // only while the attachment order of the item does not change.
-                Outlook.Attachment internalAttachment = this.Item.Attachments[attachmentId.Index];
-                return internalAttachment;
+                return this.Item.Attachments[attachmentId.Index];
             }
             catch (COMException e)
             {

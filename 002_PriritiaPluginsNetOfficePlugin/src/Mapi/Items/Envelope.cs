@@ -340,9 +340,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
         {
             try
             {
-                var result = EnvelopeWrapper.Attachments[attachmentId.Index];
-
-                return result;
+                return EnvelopeWrapper.Attachments[attachmentId.Index];
             }
 			catch(System.Runtime.InteropServices.COMException e)
 			{

@@ -236,7 +236,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     // Display path is the parent folder's display location combined with the item
                     // subject. Without a parent folder, or when its location is null, it is an
                     // empty string rather than null. The Hash is built from this value.
-                    return ParentFolder != null && (StringType)ParentFolder.DisplayLocation != null
+                    return ParentFolder != null && ParentFolder.DisplayLocation != null
                         ? ParentFolder.DisplayLocation.Combine(ItemWrapper.Subject)
                         : DisplayString.Wrap(string.Empty);
                 }
@@ -267,8 +267,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 
                     // The URI is built from the parent folder's URI plus the entry ID, so an item
                     // without a resolvable parent has no URI.
-                    var itemUri = new ItemUri(ParentFolder.FolderUri, ItemId);
-                    return itemUri;
+                    return new ItemUri(ParentFolder.FolderUri, ItemId);
                 }
                 catch (OutlookMapiException o)
                 {
@@ -473,7 +472,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // Location is the text form of DisplayLocation. When DisplayLocation is null the
                 // getter throws instead of returning an empty string.
-                if ((StringType)DisplayLocation != null)
+                if (DisplayLocation != null)
                 {
                     return DisplayLocation.ToString();
                 }
@@ -491,7 +490,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     // Display location is the parent folder's own location combined with its
                     // display name, meaning the path of the folder that holds the item. It is
                     // empty when there is no parent or the parent has no location.
-                    return ParentFolder == null || (StringType)ParentFolder.DisplayLocation == null
+                    return ParentFolder == null || ParentFolder.DisplayLocation == null
                         ? DisplayString.Wrap(string.Empty)
                         : ParentFolder.DisplayLocation.Combine(ParentFolder.DisplayName);
                 }
@@ -690,7 +689,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                         case OlSensitivity.olNormal:
                             return Sensitivity.Normal;
                         default:
-                            throw new OutlookMapiException((Exception)null)
+                            throw new OutlookMapiException()
                                     .Describe("Invalid sensitivity enum value.", LoggingProperties, false)
                                     .Describe("Sensitivity", ItemWrapper.Sensitivity, true);
                     }
@@ -920,8 +919,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
                     // "Mailbox\Inbox\Hello" that is header-only hashes the text
                     // "Mailbox\Inbox\Hello1", and after the full download it hashes "...Hello0".
                     var headerOnly = Convert.ToInt32(IsHeaderOnly).ToString(CultureInfo.InvariantCulture);
-                    var hash = StringHelpers.CreateMd5Hash(DisplayPath + headerOnly);
-                    return hash;
+                    return StringHelpers.CreateMd5Hash(DisplayPath + headerOnly);
                 }
                 catch (COMException comException)
                 {
@@ -1232,8 +1230,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             {
                 // The internal COM attachment is wrapped together with this item, its session and
                 // its store ID.
-                var attachment = new Attachment(GetInternalAttachment(attachmentId), this, Session, StoreId);
-                return attachment;
+                return new Attachment(GetInternalAttachment(attachmentId), this, Session, StoreId);
             }
             catch (COMException comException)
             {

@@ -212,8 +212,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
             try
             {
                 // Looks up the attachment by the index stored in its id.
-                var a = Item.Attachments[attachmentId.Index];
-                return a;
+                return Item.Attachments[attachmentId.Index];
             }
             catch (COMException e)
             {

@@ -54,7 +54,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				{
 					// DueDate is read once into a local so the comparison and the conversion use
 					// the same value and cost one COM call instead of two.
-					DateTime dueDate = ((_TaskItem)Item).DueDate;
+					DateTime dueDate = Item.DueDate;
 					// NullDateTime is the value the mail client returns for an unset date, so it
 					// is never converted and never indexed as a real time.
 					displayDate = (dueDate != NullDateTime ? dueDate.ToUniversalTime() : base.DisplayDate);
@@ -85,7 +85,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				try
 				{
-					return ((_TaskItem)Item).TotalWork;
+					return Item.TotalWork;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -104,7 +104,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				try
 				{
-					return ((_TaskItem)Item).ActualWork;
+					return Item.ActualWork;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -124,7 +124,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				try
 				{
 					// The task already gives the percentage (0 to 100).
-					return ((_TaskItem)Item).PercentComplete;
+					return Item.PercentComplete;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -143,7 +143,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				try
 				{
-					return ((_TaskItem)Item).Owner;
+					return Item.Owner;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -162,7 +162,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				try
 				{
-					return ((_TaskItem)Item).Delegator;
+					return Item.Delegator;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -184,7 +184,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				{
 					// An unset due date becomes DateTime.MinValue, which PushInto uses as the
 					// signal to leave the taskduedate property out.
-					dueDate = (((_TaskItem)Item).DueDate != NullDateTime ? ((_TaskItem)Item).DueDate.ToUniversalTime() : DateTime.MinValue);
+					dueDate = (Item.DueDate != NullDateTime ? Item.DueDate.ToUniversalTime() : DateTime.MinValue);
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -208,7 +208,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				{
 					// An unset completion date becomes DateTime.MinValue, so tasks that were never
 					// completed get no taskcompletiondate property.
-					dateCompleted = (((_TaskItem)Item).DateCompleted != NullDateTime ? ((_TaskItem)Item).DateCompleted.ToUniversalTime() : DateTime.MinValue);
+					dateCompleted = (Item.DateCompleted != NullDateTime ? Item.DateCompleted.ToUniversalTime() : DateTime.MinValue);
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -229,7 +229,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				try
 				{
-					return ((_TaskItem)Item).TeamTask;
+					return Item.TeamTask;
 				}
 				catch (System.Runtime.InteropServices.COMException e)
 				{
@@ -251,7 +251,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 					// Each client status maps one to one onto the search platform's TaskStatus;
 					// any other value is reported as invalid instead of being indexed under a
 					// guessed status.
-					switch (((_TaskItem)Item).Status)
+					switch (Item.Status)
 					{
 						case OlTaskStatus.olTaskNotStarted: return TaskStatus.NotStarted;
 						case OlTaskStatus.olTaskInProgress: return TaskStatus.InProgress;
@@ -260,7 +260,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 						case OlTaskStatus.olTaskDeferred: return TaskStatus.Deferred;
 						// This OutlookMapiException is not a COMException, so the catch below lets
 						// it pass to the caller unchanged.
-						default: throw new Types.Exceptions.OutlookMapiException().Describe("Invalid task status.", "Status", ((_TaskItem)Item).Status, true);
+						default: throw new Types.Exceptions.OutlookMapiException().Describe("Invalid task status.", "Status", Item.Status, true);
 					}
 				}
 				catch (System.Runtime.InteropServices.COMException e)
@@ -282,12 +282,12 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				{
 					// olNewTask is indexed as Assigned; any value outside the three known
 					// ownerships is reported as invalid.
-					switch (((_TaskItem)Item).Ownership)
+					switch (Item.Ownership)
 					{
 						case OlTaskOwnership.olNewTask: return TaskOwnership.Assigned;
 						case OlTaskOwnership.olDelegatedTask: return TaskOwnership.Delegated;
 						case OlTaskOwnership.olOwnTask: return TaskOwnership.Own;
-						default: throw new Types.Exceptions.OutlookMapiException().Describe("Invalid task ownership.", "Ownership", ((_TaskItem)Item).Ownership, true);
+						default: throw new Types.Exceptions.OutlookMapiException().Describe("Invalid task ownership.", "Ownership", Item.Ownership, true);
 					}
 				}
 				catch (System.Runtime.InteropServices.COMException e)
@@ -328,7 +328,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 		{
 			try
 			{
-				((_TaskItem)Item).PrintOut();
+				Item.PrintOut();
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
@@ -345,7 +345,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 		{
 			try
 			{
-				((_TaskItem)Item).Display(modal);
+				Item.Display(modal);
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
@@ -369,7 +369,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			string fileName = Path.GetTempFileName();
 			try
 			{
-				((_TaskItem)Item).SaveAs(fileName);
+				Item.SaveAs(fileName);
 			}
 			catch
 			{
@@ -462,7 +462,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				// to it after this block.
 				using (var sw = new StreamWriter(outputContentStream, Encoding.Unicode))
 				{
-					sw.Write(((_TaskItem)Item).Body);
+					sw.Write(Item.Body);
 				}
 			}
 			else if (outputType == OutlookPlugin.OutputContentTypes.TextHtml)
@@ -471,7 +471,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 				{
 					// The plain-text body is converted to HTML; the task's own formatted body is
 					// not used.
-					sw.Write(((_TaskItem)Item).Body.ToHtml());
+					sw.Write(Item.Body.ToHtml());
 				}
 			}
 			else
@@ -488,7 +488,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 		{
 			try
 			{
-				return new Attachments(((_TaskItem)Item).Attachments, this);
+				return new Attachments(Item.Attachments, this);
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
@@ -507,7 +507,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				// The attachment identifier's Index is passed straight to the client's Attachments
 				// collection.
-				return ((_TaskItem)Item).Attachments[attachmentId.Index];
+				return Item.Attachments[attachmentId.Index];
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{

@@ -107,7 +107,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 		{
 			try
 			{
-				((_TaskRequestItem)Item).PrintOut();
+				Item.PrintOut();
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
@@ -124,7 +124,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 		{
 			try
 			{
-				((_TaskRequestItem)Item).Display(modal);
+				Item.Display(modal);
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
@@ -144,7 +144,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			{
 				// The move is done by the client in the target store folder, and the item the
 				// client returns is passed back to the caller.
-				return ((_TaskRequestItem)Item).Move(destFldr.MapiFolder);
+				return Item.Move(destFldr.MapiFolder);
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
@@ -168,7 +168,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items
 			string fileName = Path.GetTempFileName();
 			try
 			{
-				((_TaskRequestItem)Item).SaveAs(fileName);
+				Item.SaveAs(fileName);
 			}
 			catch
 			{

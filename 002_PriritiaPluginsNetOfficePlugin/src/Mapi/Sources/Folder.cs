@@ -175,8 +175,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 				{
 					CheckIsInitialized();
 
-					var folders = new Folders(m_folder.Folders, m_session, m_storeId);
-					return folders;
+					return new Folders(m_folder.Folders, m_session, m_storeId);
 				}
 				catch (COMException ex)
 				{
@@ -592,8 +591,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
 				if (Store == null)
 					return EmailFolderType.Undefined;
 
-				EmailFolderType type = Store.TypeOf(this);
-				return type;
+				return Store.TypeOf(this);
 			}
 			catch (COMException ex)
 			{

@@ -184,8 +184,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
                 {
                     // A store is remote when it is not offline or when it is public. A public
                     // store is remote even if it reports offline.
-                    bool ret = !IsOfflineStore || IsPublic;
-                    return ret;
+                    return !IsOfflineStore || IsPublic;
                 }
                 catch (System.Runtime.InteropServices.COMException e) // comException userfriendly
                 {
@@ -247,9 +246,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
             {
                 try
                 {
-                    string displayLocation = string.Empty;
-
-                    return displayLocation;
+                    return string.Empty;
                 }
                 catch (System.Runtime.InteropServices.COMException e) // comException userfriendly
                 {

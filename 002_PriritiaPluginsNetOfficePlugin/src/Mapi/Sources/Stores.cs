@@ -98,9 +98,9 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Sources
         {
             try
             {
-                // Below version 6, the store list is left empty. A failed version query is ignored
+                // Before Outlook 2007, the store list is left empty. A failed version query is ignored
                 // and loading goes ahead.
-                if ((int)OutlookPlugin.GetOutlookVersion() < 6)
+                if (OutlookPlugin.GetOutlookVersion() < OutlookPlugin.Version.Version2007)
                 {
                     m_defaultStore = null;
                     m_stores = null;

@@ -12,7 +12,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Exceptions
         /// <summary>
         /// The HRESULT defaults to the generic COM failure code E_FAIL.
         /// </summary>
-        public OutlookException(string description, int hr = unchecked((int) 0x80004005), Exception e = null)
+        public OutlookException(string description, int hr = Constants.E_FAIL, Exception e = null)
             : base(description, hr, e)
         {
         }

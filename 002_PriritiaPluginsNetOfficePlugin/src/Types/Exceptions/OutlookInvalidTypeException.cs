@@ -8,7 +8,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Exceptions
     public class OutlookInvalidTypeException : OutlookException
     {
         public OutlookInvalidTypeException(string description, Exception e = null) :
-            base(description, unchecked((int) 0x80004005), e)
+            base(description, Constants.E_FAIL, e)
         {
         }
     }

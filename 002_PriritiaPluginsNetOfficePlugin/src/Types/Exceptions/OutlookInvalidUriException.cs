@@ -10,7 +10,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Exceptions
     public class OutlookInvalidUriException : OutlookException
     {
         public OutlookInvalidUriException(string description, Exception e = null) :
-            base(description, unchecked((int) 0x80004005), e)
+            base(description, Constants.E_FAIL, e)
         {
         }
     }

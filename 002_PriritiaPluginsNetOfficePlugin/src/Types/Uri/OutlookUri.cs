@@ -183,8 +183,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Types.Uri
                                     : String.Format("{0}{1}{2}", MakeItemPart(itemId), "|",
                                                     subDocumentId);
             // Adds its own "\" before the item part, and the folders come first: "S\A\M7".
-            string resultStr = String.Format("{1}{2}{0}{3}", "\\", storeId, folderSubStr, itemSubStr);
-            return resultStr;
+            return String.Format("{1}{2}{0}{3}", "\\", storeId, folderSubStr, itemSubStr);
         }
     }
 }

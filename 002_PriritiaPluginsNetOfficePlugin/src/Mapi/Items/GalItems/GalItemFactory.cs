@@ -148,8 +148,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Items.GalItems
         private static AddressEntry GetOutlookBaseItem(GalItemUri galItemUri, Session session)
         {
             // The URI text is passed to the session as the address entry ID.
-            AddressEntry addressEntry = session.OutlookNamespace.GetAddressEntryFromID(galItemUri.ToString());
-            return addressEntry;
+            return session.OutlookNamespace.GetAddressEntryFromID(galItemUri.ToString());
         }
 
         #endregion

@@ -44,8 +44,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers
         /// </summary>
         public bool RegisterEvents(MapiTable mapiTable)
         {
-            var success = mapiTable.RegisterEvents(m_eventsMask);
-            return success;
+            return mapiTable.RegisterEvents(m_eventsMask);
         }
 
         /// <summary>

@@ -44,8 +44,7 @@ namespace Priritia.Plugins.NetOfficePlugin.Mapi.Managed.Notifiers
         /// </summary>
         public bool RegisterEvents(MsgStore msgStore)
         {
-            var success = msgStore.RegisterEvents(m_eventsMask);
-            return success;
+            return msgStore.RegisterEvents(m_eventsMask);
         }
 
         /// <summary>
