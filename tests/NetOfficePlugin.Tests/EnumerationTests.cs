@@ -26,7 +26,7 @@ using Xunit;
 namespace NetOfficePlugin.Tests
 {
     /// <summary>
-    /// Logon, enumeration and document data (J4-J8) through the sources, the way the host calls them,
+    /// Logon, enumeration and document data through the sources, the way the host calls them,
     /// on the sample mailbox and on changed copies of it.
     /// </summary>
     public class EnumerationTests : OutlookFixture

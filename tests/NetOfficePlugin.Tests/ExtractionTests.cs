@@ -22,7 +22,7 @@ using Xunit;
 namespace NetOfficePlugin.Tests
 {
     /// <summary>
-    /// Extraction of items, attachments, GAL entries and .msg files (J9-J12) through the extractors,
+    /// Extraction of items, attachments, GAL entries and .msg files through the extractors,
     /// the way the host calls them, on the sample mailbox, changed copies of it and saved .msg files.
     /// </summary>
     public class ExtractionTests : OutlookFixture

@@ -18,7 +18,7 @@ using Xunit;
 namespace NetOfficePlugin.Tests
 {
     /// <summary>
-    /// Change monitoring (J13): the host starts monitoring on the mail source, the stand-in mailbox
+    /// Change monitoring: the host starts monitoring on the mail source, the stand-in mailbox
     /// changes, and the MAPI notifications reach the host callback as removed/modified elements.
     /// </summary>
     public class MonitoringTests : OutlookFixture

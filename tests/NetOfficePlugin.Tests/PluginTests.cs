@@ -17,7 +17,7 @@ using static Priritia.Plugins.CommonPlugin.Plugin;
 namespace NetOfficePlugin.Tests
 {
     /// <summary>
-    /// Registration, Outlook detection, URIs and configuration (J1-J3, J14, J15).
+    /// Registration, Outlook detection, URIs and configuration.
     /// </summary>
     public class PluginTests
     {
